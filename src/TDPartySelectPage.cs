@@ -1119,6 +1119,7 @@ public class TDPartySelectPage : TDPage
                 // not enough crystals!
                 var noCrysts = new TDDialog("You do not have enough tokens, sorry!", "Continue");
                 noCrysts.data = 0;
+                noCrysts.SignalSelection += TDPurchasePage.HandleCancelToIAP;
                 TDDialogQueue.addDialog(noCrysts);                    
             }else
             {
@@ -1129,7 +1130,7 @@ public class TDPartySelectPage : TDPage
                 TDGame.party.Add(_heroes[_selectIndex].typeId);
                 var nextArgs = new Dictionary<string, object>();
                 nextArgs["guildmode"] = 1; // parameter just has to be not null
-                TDGame.flurryLogEvent ("Arena_Played");
+                TDGame.flurryLogEvent ("Arena_Played", false);
                 PlayerPrefs.SetInt("pcount", PlayerPrefs.GetInt("pcount") + 1);
                TDGame.instance.GoToPage(TDPageType.ResultPage, nextArgs);
             }

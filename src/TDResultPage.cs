@@ -409,6 +409,7 @@ public class TDResultPage : TDPage {
 			if (TDGame.crystals < CostForBoost(btn)) {
 				TDDialog notEnoughDialog = new TDDialog("You do not have enough tokens, sorry!", "Continue", false);
 				notEnoughDialog.data = 0;
+				notEnoughDialog.SignalSelection += TDPurchasePage.HandleCancelToIAP;
 				TDDialogQueue.addDialog(notEnoughDialog);
 
 			} else {
@@ -704,6 +705,7 @@ public class TDResultPage : TDPage {
 		} else { //not enough pearls
 			TDDialog notEnoughDialog = new TDDialog("You do not have enough tokens, sorry!", "Continue", false);
 			notEnoughDialog.data = 0;
+			notEnoughDialog.SignalSelection += TDPurchasePage.HandleCancelToIAP;
 			TDDialogQueue.addDialog(notEnoughDialog);
 		}
 	}

@@ -578,6 +578,7 @@ public class TDShopPage : TDPage
 			else {
 				TDDialog dg = new TDDialog("You do not have enough gems, sorry!", "Continue", false);
 				dg.data = 1;
+				dg.SignalSelection += TDPurchasePage.HandleCancelToIAP;
 				TDDialogQueue.addDialog(dg);
 			}
 		}

@@ -1,0 +1,109 @@
+// The host's part: what the engine would do to start the game. It puts Futile and TDGame on one
+// GameObject, steps frames at 60 a second and takes commands from stdin, one a line:
+//   wait SECONDS | key KEYCODE (pressed for one frame, then a frame with none) | type TEXT | tap X Y | swipe X1 Y1 X2 Y2 | focus 0|1 | dump
+using System;
+using System.Globalization;
+using UnityEngine;
+
+public static class Program
+{
+	public static void Main(string[] args)
+	{
+		GameObject go = new GameObject("Futile");
+		go.AddComponent(typeof(Futile));
+		go.AddComponent(typeof(TDGame));
+		Host.Step();
+
+		string line;
+		while ((line = Console.ReadLine()) != null) {
+			string[] p = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (p.Length == 0) {
+				continue;
+			}
+			switch (p[0]) {
+				case "wait":
+					for (int i = (int)(Number(p[1]) * 60); i > 0; i--) {
+						Host.Step();
+					}
+					break;
+				case "key":
+					Host.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), p[1], true));
+					Host.Step();
+					Host.Step();
+					break;
+				case "type":
+					Host.TypeText(line.Trim().Substring(4).TrimStart());
+					Host.Step();
+					break;
+				case "tap":
+					Touch(new Vector2(Number(p[1]), Number(p[2])), new Vector2(Number(p[1]), Number(p[2])));
+					break;
+				case "swipe":
+					Touch(new Vector2(Number(p[1]), Number(p[2])), new Vector2(Number(p[3]), Number(p[4])));
+					break;
+				case "focus":
+					Host.SetFocus(p[1] == "1");
+					Host.Step();
+					break;
+				case "dump":
+					Dump();
+					break;
+				default:
+					Console.WriteLine("unknown command: " + p[0]);
+					break;
+			}
+		}
+	}
+
+	static float Number(string s)
+	{
+		return float.Parse(s, CultureInfo.InvariantCulture);
+	}
+
+	static void Touch(Vector2 from, Vector2 to)
+	{
+		Futile.touchManager.SendTouch(from, TouchPhase.Began);
+		Host.Step();
+		if (from != to) {
+			Futile.touchManager.SendTouch(to, TouchPhase.Moved);
+			Host.Step();
+		}
+		Futile.touchManager.SendTouch(to, TouchPhase.Ended);
+		Host.Step();
+	}
+
+	static void Dump()
+	{
+		Console.WriteLine("page: " + TDGame.instance._currentPageType);
+		TDDialog dlg = TDDialogQueue.currentDialog();
+		Console.WriteLine("dialog: " + (dlg == null ? "none" : dlg._msgLbl.text.Replace("\n", " ")));
+		for (int i = 0; i < Futile.GetStageCount(); i++) {
+			FStage stage = Futile.GetStageAt(i);
+			Console.WriteLine("stage " + stage.name + ":");
+			DumpNode(stage, 1);
+		}
+		Console.WriteLine("end");
+	}
+
+	static void DumpNode(FContainer container, int depth)
+	{
+		for (int i = 0; i < container.GetChildCount(); i++) {
+			FNode node = container.GetChildAt(i);
+			if (!node.isVisible || node.alpha <= 0) {
+				continue;
+			}
+			Vector2 pos = node.LocalToGlobal(new Vector2(0, 0));
+			string what = node.GetType().Name;
+			if (node is FLabel) {
+				what += " \"" + ((FLabel)node).text.Replace("\n", " ") + "\"";
+			}
+			else if (node is FSprite) {
+				what += " " + ((FSprite)node).element.name;
+			}
+			Console.WriteLine(new string(' ', depth * 2) + what + " @ " + Math.Round(pos.x) + "," + Math.Round(pos.y));
+			if (node is FContainer) {
+				DumpNode((FContainer)node, depth + 1);
+			}
+		}
+	}
+}

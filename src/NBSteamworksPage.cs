@@ -1,0 +1,6 @@
+/// <summary>
+/// Holder on TDGame's steamworks stage; it shows nothing on this platform.
+/// </summary>
+public class NBSteamworksPage : FContainer
+{
+}
