@@ -1,58 +1,71 @@
 // The host's part: what the engine would do to start the game. It puts Futile and TDGame on one
 // GameObject, steps frames at 60 a second and takes commands from stdin, one a line:
-//   wait SECONDS | key KEYCODE (pressed for one frame, then a frame with none) | type TEXT | tap X Y | swipe X1 Y1 X2 Y2 | focus 0|1 | dump
+//   wait SECONDS | key KEYCODE (pressed for one frame, then a frame with none) | type TEXT
+//   tap X Y | swipe X1 Y1 X2 Y2 (points from the screen's centre) | focus 0|1 | dump
 using System;
 using System.Globalization;
+using System.Text;
 using UnityEngine;
 
 public static class Program
 {
 	public static void Main(string[] args)
 	{
+		Start();
+		string line;
+		while ((line = Console.ReadLine()) != null) {
+			Console.Write(Run(line));
+		}
+	}
+
+	public static void Start()
+	{
 		GameObject go = new GameObject("Futile");
 		go.AddComponent(typeof(Futile));
 		go.AddComponent(typeof(TDGame));
 		Host.Step();
+	}
 
-		string line;
-		while ((line = Console.ReadLine()) != null) {
-			string[] p = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-			if (p.Length == 0) {
-				continue;
-			}
-			switch (p[0]) {
-				case "wait":
-					for (int i = (int)(Number(p[1]) * 60); i > 0; i--) {
-						Host.Step();
-					}
-					break;
-				case "key":
-					Host.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), p[1], true));
-					Host.Step();
-					Host.Step();
-					break;
-				case "type":
-					Host.TypeText(line.Trim().Substring(4).TrimStart());
-					Host.Step();
-					break;
-				case "tap":
-					Touch(new Vector2(Number(p[1]), Number(p[2])), new Vector2(Number(p[1]), Number(p[2])));
-					break;
-				case "swipe":
-					Touch(new Vector2(Number(p[1]), Number(p[2])), new Vector2(Number(p[3]), Number(p[4])));
-					break;
-				case "focus":
-					Host.SetFocus(p[1] == "1");
-					Host.Step();
-					break;
-				case "dump":
-					Dump();
-					break;
-				default:
-					Console.WriteLine("unknown command: " + p[0]);
-					break;
-			}
+	/// <summary>
+	/// Runs one command and returns what it prints.
+	/// </summary>
+	public static string Run(string line)
+	{
+		string[] p = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (p.Length == 0) {
+			return string.Empty;
 		}
+		switch (p[0]) {
+			case "wait":
+				for (int i = (int)(Number(p[1]) * 60); i > 0; i--) {
+					Host.Step();
+				}
+				break;
+			case "key":
+				Host.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), p[1], true));
+				Host.Step();
+				Host.Step();
+				break;
+			case "type":
+				Host.TypeText(line.Trim().Substring(4).TrimStart());
+				Host.Step();
+				break;
+			case "tap":
+				Touch(new Vector2(Number(p[1]), Number(p[2])), new Vector2(Number(p[1]), Number(p[2])));
+				break;
+			case "swipe":
+				Touch(new Vector2(Number(p[1]), Number(p[2])), new Vector2(Number(p[3]), Number(p[4])));
+				break;
+			case "focus":
+				Host.SetFocus(p[1] == "1");
+				Host.Step();
+				break;
+			case "dump":
+				return Dump();
+			default:
+				return "unknown command: " + p[0] + "\n";
+		}
+		return string.Empty;
 	}
 
 	static float Number(string s)
@@ -72,20 +85,22 @@ public static class Program
 		Host.Step();
 	}
 
-	static void Dump()
+	static string Dump()
 	{
-		Console.WriteLine("page: " + TDGame.instance._currentPageType);
+		StringBuilder sb = new StringBuilder();
+		sb.Append("page: " + TDGame.instance._currentPageType + "\n");
 		TDDialog dlg = TDDialogQueue.currentDialog();
-		Console.WriteLine("dialog: " + (dlg == null ? "none" : dlg._msgLbl.text.Replace("\n", " ")));
+		sb.Append("dialog: " + (dlg == null ? "none" : dlg._msgLbl.text.Replace("\n", " ")) + "\n");
 		for (int i = 0; i < Futile.GetStageCount(); i++) {
 			FStage stage = Futile.GetStageAt(i);
-			Console.WriteLine("stage " + stage.name + ":");
-			DumpNode(stage, 1);
+			sb.Append("stage " + stage.name + ":\n");
+			DumpNode(sb, stage, 1);
 		}
-		Console.WriteLine("end");
+		sb.Append("end\n");
+		return sb.ToString();
 	}
 
-	static void DumpNode(FContainer container, int depth)
+	static void DumpNode(StringBuilder sb, FContainer container, int depth)
 	{
 		for (int i = 0; i < container.GetChildCount(); i++) {
 			FNode node = container.GetChildAt(i);
@@ -100,9 +115,9 @@ public static class Program
 			else if (node is FSprite) {
 				what += " " + ((FSprite)node).element.name;
 			}
-			Console.WriteLine(new string(' ', depth * 2) + what + " @ " + Math.Round(pos.x) + "," + Math.Round(pos.y));
+			sb.Append(new string(' ', depth * 2) + what + " @ " + Math.Round(pos.x) + "," + Math.Round(pos.y) + "\n");
 			if (node is FContainer) {
-				DumpNode((FContainer)node, depth + 1);
+				DumpNode(sb, (FContainer)node, depth + 1);
 			}
 		}
 	}

@@ -343,14 +343,26 @@ public class TDGamePage : TDPage, FSingleTouchableInterface {
 			if (c.type == TDCharacterType.Enemy && !c.isAlive()) {
 				continue;
 			}
-			if (c == c.leader) {
-				for (int t = 0; t < 4 && !_map.TestMoveCharacter(c, c.facing); t++) {
-					c.CollisionTurn();
-					c.lastWallCollision = Time.time;
-				}
+			if (c == c.leader && !_map.TestMoveCharacter(c, c.facing)) {
+				WallTurn(c);
 			}
 			c.Move(c.leader.speed);
 			c.Animate();
+		}
+	}
+
+	private void WallTurn(TDCharacter c) {
+		TDCharacterDir from = c.facing;
+		c.CollisionTurn();
+		c.lastWallCollision = Time.time;
+		TDCharacterDir to = c.facing;
+		if (to != from && !_map.TestMoveCharacter(c, to)) {
+			// In a corner the leader takes the other side instead of turning back over its chain.
+			if (c.prev != null) {
+				c.turns.RemoveAt(c.turns.Count - 1);
+			}
+			c.testFacing = from;
+			c.facing = to == TDCharacterDir.Up ? TDCharacterDir.Down : (to == TDCharacterDir.Down ? TDCharacterDir.Up : (to == TDCharacterDir.Left ? TDCharacterDir.Right : TDCharacterDir.Left));
 		}
 	}
 

@@ -43,8 +43,4 @@ public class Everyplay
     public void Show()
     {
     }
-
-    public void ShowSharingModal()
-    {
-    }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the OUYA store SDK. Product details come from the catalog file ouya_catalog.json
-// (stubs/, copied beside the program). Nothing can be paid for here: a purchase always fails and
-// the receipt list is always empty. Answers arrive at once, through the events below.
+// (stubs/, copied beside the program). Nothing has been paid for here: the receipt list is always
+// empty. Answers arrive at once, through the events below.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,15 +22,9 @@ public static class OuyaSDK
         }
     }
 
-    public class Receipt
-    {
-        public string identifier;
-    }
-
     public static event Action<List<Product>> OnProductListReceived;
-    // The argument is the product id of the purchase that did not go through.
-    public static event Action<string> OnPurchaseFailure;
-    public static event Action<List<Receipt>> OnReceiptsReceived;
+    // The ids of the products bought, always none here.
+    public static event Action<List<string>> OnReceiptsReceived;
 
     public static bool isIAPInitComplete()
     {
@@ -55,19 +49,11 @@ public static class OuyaSDK
         }
     }
 
-    public static void requestPurchase(string productId)
-    {
-        if (OnPurchaseFailure != null)
-        {
-            OnPurchaseFailure(productId);
-        }
-    }
-
     public static void requestReceiptList()
     {
         if (OnReceiptsReceived != null)
         {
-            OnReceiptsReceived(new List<Receipt>());
+            OnReceiptsReceived(new List<string>());
         }
     }
 }

@@ -44,7 +44,6 @@ namespace UnityEngine
     {
         None,
         Backspace,
-        Tab,
         Return,
         Escape,
         Space,
@@ -64,7 +63,6 @@ namespace UnityEngine
         Began,
         Moved,
         Stationary,
-        Ended,
-        Canceled
+        Ended
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
             if (File.Exists(file))
             {
                 TextAsset asset = new TextAsset();
-                asset.name = path;
                 asset.text = File.ReadAllText(file);
                 return asset;
             }
@@ -30,7 +29,6 @@ namespace UnityEngine
 
     public class TextAsset
     {
-        public string name;
         public string text;
     }
 

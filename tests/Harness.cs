@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts a game as the example does, on a save of its own, and drives it with the example's
+/// commands. The game keeps its state in statics, so each start runs their initializers again.
+/// </summary>
+public static class Harness
+{
+	public static readonly string prefsFile = Path.Combine(Path.GetTempPath(), "tdtests-" + Environment.ProcessId + ".txt");
+	static GameServer _server;
+
+	static Harness()
+	{
+		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefsFile);
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://localhost:1/");
+	}
+
+	/// <summary>
+	/// A new save, prefs set by seed before the game starts, then the start.
+	/// </summary>
+	public static void NewGame(Action seed = null)
+	{
+		File.Delete(prefsFile);
+		Restart(seed);
+	}
+
+	/// <summary>
+	/// The program starts again on the save it left.
+	/// </summary>
+	public static void Restart(Action seed = null)
+	{
+		Host.Reset();
+		foreach (Type t in typeof(TDGame).Assembly.GetTypes()) {
+			if (t.TypeInitializer != null && !t.ContainsGenericParameters && t != typeof(TDGame)) {
+				t.TypeInitializer.Invoke(null, null);
+			}
+		}
+		typeof(TDGame).TypeInitializer.Invoke(null, null);
+		if (seed != null) {
+			seed();
+			PlayerPrefs.Save();
+		}
+		Program.Start();
+	}
+
+	/// <summary>
+	/// Hosts the server's stand-in on a free port and points the game at it.
+	/// </summary>
+	public static void StartServer()
+	{
+		if (_server == null) {
+			System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			_server = new GameServer(Path.Combine(AppContext.BaseDirectory, "events.json"));
+			_server.Start(port);
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://localhost:" + port + "/");
+		}
+	}
+
+	public static string Run(string command)
+	{
+		return Program.Run(command);
+	}
+
+	public static string Dump()
+	{
+		return Program.Run("dump");
+	}
+
+	/// <summary>
+	/// Steps frames until the condition holds, giving the server time to answer.
+	/// </summary>
+	public static void WaitFor(Func<bool> condition, float seconds = 10)
+	{
+		DateTime end = DateTime.Now.AddSeconds(seconds);
+		while (!condition()) {
+			Assert.True(DateTime.Now < end, "timed out");
+			Host.Step();
+			Thread.Sleep(5);
+		}
+	}
+
+	public static string DialogText()
+	{
+		TDDialog dlg = TDDialogQueue.currentDialog();
+		return dlg == null ? null : dlg._msgLbl.text;
+	}
+}
