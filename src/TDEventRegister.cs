@@ -8,7 +8,7 @@ public class TDEventRegister : TDDialog
 {
 	private string _crew;
 	
-	public TDEventRegister () : base("Name your Guild:\n#", "Cancel,OK", false)
+	public TDEventRegister () : base("Name your Guild:\n#", "OK,Cancel", false)
 	{
 		_crew = PlayerPrefs.GetString("TDEventCrew");
 		_msgLbl.text = "Name your Guild:\n#" + _crew;
@@ -36,7 +36,7 @@ public class TDEventRegister : TDDialog
 	
 	private void HandleSelection (TDDialog dlg)
 	{
-		if (buttonIdx == 1 && _crew.Length > 0) {
+		if (buttonIdx == 0 && _crew.Length > 0) {
 			PlayerPrefs.SetString("TDEventCrew", _crew);
 			PlayerPrefs.Save();
 		}

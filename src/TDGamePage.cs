@@ -118,6 +118,7 @@ public class TDGamePage : TDPage, FSingleTouchableInterface {
 		Time.timeScale = 1;
 		attackSpeedTime = coinMagnetTime = enemySlowTime = 0;
 		deathMessage = "Your leader has fallen!";
+		NBReplayManager.StartRecording();
 
 		if (TDGame.tutorial) {
 			TDGame.party.Clear();
@@ -269,12 +270,9 @@ public class TDGamePage : TDPage, FSingleTouchableInterface {
 		MoveCharacters(_map.heroes);
 		MoveCharacters(_map.enemies);
 
-		// Heroes test first so that a leader running into an enemy gets its death message.
+		// A hero's test hurts both sides, so enemies need none of their own.
 		for (int i = 0; i < _map.heroes.Count; i++) {
 			_map.heroes[i].TestCharacterCollision(_map.enemies, _map.heroes);
-		}
-		for (int i = 0; i < _map.enemies.Count; i++) {
-			_map.enemies[i].TestCharacterCollision(_map.heroes, _map.enemies);
 		}
 		TestAttacks(_map.heroes, _map.enemies);
 		TestAttacks(_map.enemies, _map.heroes);
