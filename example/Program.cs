@@ -5,12 +5,18 @@
 using System;
 using System.Globalization;
 using System.Text;
+using System.Threading;
 using UnityEngine;
 
 public static class Program
 {
+	// Frames run in real time when the program is started, so the server's answers arrive as they
+	// would; tests step them at once.
+	static bool _realTime;
+
 	public static void Main(string[] args)
 	{
+		_realTime = true;
 		Start();
 		string line;
 		while ((line = Console.ReadLine()) != null) {
@@ -39,6 +45,9 @@ public static class Program
 			case "wait":
 				for (int i = (int)(Number(p[1]) * 60); i > 0; i--) {
 					Host.Step();
+					if (_realTime) {
+						Thread.Sleep(1000 / 60);
+					}
 				}
 				break;
 			case "key":
