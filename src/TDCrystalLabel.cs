@@ -1,84 +1,8 @@
-using UnityEngine;
+/// <summary>
+/// The token count, drawn as TDGemLabel draws gems.
+/// </summary>
+public class TDCrystalLabel : TDGemLabel {
 
-public class TDCrystalLabel : FContainer {
-
-	private const int _maxDigits = 14;
-
-	private FSprite _icon;
-	private FSprite[] _digits;
-
-	private float _width;
-
-	private int _score = -1;
-
-	public TDCrystalLabel(int score) {
-		_icon = new FSprite("crystal_icon");
-		AddChild(_icon);
-		_icon.anchorX = 0.0f;
-		_icon.anchorY = 1.0f;
-
-		_digits = new FSprite[_maxDigits];
-		
-		for(int i = 0; i < _digits.Length; i++) {
-			_digits[i] = new FSprite("crystals_0");
-			AddChild(_digits[i]);
-			_digits[i].anchorX = 0.0f;
-			_digits[i].anchorY = 1.0f;
-			_digits[i].y = -_icon.height / 8.0f;
-		}
-		
-		SetScore(score);
-	}
-	
-	public void SetScore(int newScore) {
-		if(newScore == _score) {
-			return;
-		}
-		
-		_score = newScore;
-		
-		int place = 10;
-		// Finds the highest power of ten that is at most newScore. 0 to 9 gives place 1, and 345
-		// gives 100.
-		while(place <= newScore && place <= Mathf.Pow(10, _maxDigits)) {
-			place *= 10;
-		}
-		place /= 10;
-
-		//digits start after the token icon plus a gap of an eighth of its width
-		//so that the display looks less cluttered
-		_width = _icon.width + _icon.width / 8.0f;
-
-		for(int i = 0; i < _digits.Length; i++) {
-			FSprite digit = _digits[i];
-			if(place > 0) {
-				digit.isVisible = true;
-				// Takes the leading digit: 345 with place 100 gives 3, then the remainder becomes
-				// 45.
-				int num = (newScore - (newScore % place)) / place;
-				
-				if(num >= 0 && num < 10) {
-					digit.element = Futile.atlasManager.GetElementWithName("crystals_" + num + "");
-				}
-				
-				newScore %= place; // remainder
-				place /= 10;
-				
-				digit.x = _width;
-				// Digits are laid out by each sprite's own width, so digits of different widths
-				// pack tightly.
-				_width += digit.element.sourceSize.x;
-			} else {
-				digit.isVisible = false;
-			}
-		}
-	}
-	
-	public float width {
-		get { return _width; }
-	}
-	
-	public float height {
-		get { return _icon.height; }
+	public TDCrystalLabel(int score) : base(score, "crystal") {
 	}
 }

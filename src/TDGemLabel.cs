@@ -11,8 +11,14 @@ public class TDGemLabel : FContainer {
 
 	private int _score = -1;
 
-	public TDGemLabel(int score) {
-		_gem = new FSprite("gem_icon");
+	private string _prefix;
+
+	public TDGemLabel(int score) : this(score, "gem") {
+	}
+
+	protected TDGemLabel(int score, string prefix) {
+		_prefix = prefix;
+		_gem = new FSprite(prefix + "_icon");
 		AddChild(_gem);
 		_gem.anchorX = 0.0f;
 		_gem.anchorY = 1.0f;
@@ -20,7 +26,7 @@ public class TDGemLabel : FContainer {
 		_digits = new FSprite[_maxDigits];
 		
 		for(int i = 0; i < _digits.Length; i++) {
-			_digits[i] = new FSprite("gems_0");
+			_digits[i] = new FSprite(prefix + "s_0");
 			AddChild(_digits[i]);
 			_digits[i].anchorX = 0.0f;
 			_digits[i].anchorY = 1.0f;
@@ -62,7 +68,7 @@ public class TDGemLabel : FContainer {
 				int num = (newScore - (newScore % place)) / place;
 				
 				if(num >= 0 && num < 10) {
-					digit.element = Futile.atlasManager.GetElementWithName("gems_" + num + "");
+					digit.element = Futile.atlasManager.GetElementWithName(_prefix + "s_" + num + "");
 				}
 				
 				newScore %= place; // remainder
