@@ -227,6 +227,7 @@ public class TDResultPage : TDPage {
 		for (int i = 0; i < numStages - 1; i++) {
 			FSprite stageLine = new FSprite("stage_road");
 			_stageLines.Add(stageLine);
+			AddChild(stageLine);
 		}
 		curDot = null;
 		for (int i = 0; i < numStages; i++) {
@@ -248,12 +249,14 @@ public class TDResultPage : TDPage {
 				chainBadge.play();
 			}
 			_stageDots.Add(stageDot);
+			AddChild(stageDot);
 		}
 		
 		// The statue shows only when this room unlocks a hero the player does not have yet.
 		if (TDGame.heroUnlockedAtStage.ContainsKey(TDGame.roomLevel) && !TDGame.unlockedCharList.Contains(TDGame.heroUnlockedAtStage[TDGame.roomLevel])) {
 			int unlockId = TDGame.heroUnlockedAtStage[TDGame.roomLevel];
 			statue = new FSprite("hero"+unlockId+"_d2");
+			AddChild(statue);
 			Tween s1 = new Tween(statue, 0.5f, new TweenConfig().floatProp("scale", 1.25f));
 			Tween s2 = new Tween(statue, 0.5f, new TweenConfig().floatProp("scale", 1f));
 			

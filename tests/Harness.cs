@@ -37,16 +37,33 @@ public static class Harness
 	{
 		Host.Reset();
 		foreach (Type t in typeof(TDGame).Assembly.GetTypes()) {
-			if (t.TypeInitializer != null && !t.ContainsGenericParameters && t != typeof(TDGame)) {
-				t.TypeInitializer.Invoke(null, null);
+			if (!t.ContainsGenericParameters && t != typeof(TDGame)) {
+				Rerun(t);
 			}
 		}
-		typeof(TDGame).TypeInitializer.Invoke(null, null);
+		Rerun(typeof(TDGame));
 		if (seed != null) {
 			seed();
 			PlayerPrefs.Save();
 		}
 		Program.Start();
+	}
+
+	static void Rerun(Type t)
+	{
+		foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)) {
+			if (!f.IsLiteral && !f.IsInitOnly) {
+				f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+			}
+		}
+		if (t.TypeInitializer == null) {
+			return;
+		}
+		System.Reflection.Emit.DynamicMethod dm = new System.Reflection.Emit.DynamicMethod("cctor", null, Type.EmptyTypes, typeof(Harness).Module, true);
+		System.Reflection.Emit.ILGenerator il = dm.GetILGenerator();
+		il.Emit(System.Reflection.Emit.OpCodes.Call, t.TypeInitializer);
+		il.Emit(System.Reflection.Emit.OpCodes.Ret);
+		((Action)dm.CreateDelegate(typeof(Action)))();
 	}
 
 	/// <summary>

@@ -53,6 +53,7 @@ public class MenuTests
 		Assert.StartsWith("You must complete the tutorial first", Harness.DialogText());
 		Harness.Run("key Escape");
 		Assert.NotNull(Harness.DialogText());
+		// Return closes the dialog and does not reach Play beneath it.
 		Harness.Run("key Return");
 		Assert.Null(Harness.DialogText());
 		Assert.Equal(TDPageType.MainMenu, Page());
@@ -64,6 +65,7 @@ public class MenuTests
 		Harness.Run("key Return");
 		Assert.Null(Harness.DialogText());
 
+		// The highlight starts on Play, the last button, and wraps to Quests.
 		Harness.Run("key RightArrow");
 		Assert.Equal(1f, Alpha("button_quests"));
 		Assert.Equal(0.5f, Alpha("button_play"));
@@ -73,6 +75,7 @@ public class MenuTests
 		Assert.Equal(TDPageType.Options, Page());
 		Harness.Run("key Escape");
 		Assert.Equal(TDPageType.MainMenu, Page());
+		// While the tutorial is on, Play goes straight into its room.
 		Harness.Run("key Return");
 		Assert.Equal(TDPageType.Game, Page());
 
@@ -160,12 +163,120 @@ public class MenuTests
 		Assert.Equal("You do not have enough gems, sorry!", Harness.DialogText());
 		Harness.Run("key Return");
 		Assert.Contains("IAP2_header @", Harness.Dump());
-		Assert.Equal(50, TDGame.gems);
+		Harness.Run("key Escape");
+		Assert.Equal(0, Futile.GetStageAt(1).GetChildCount());
 
 		// Issue 2: the total is saved when the program loses focus and read on the next start.
 		Harness.Run("focus 0");
 		Harness.Restart();
 		Assert.Equal(50, TDGame.gems);
 		Assert.Equal(11, TDGame.crystals);
+	}
+
+	[Fact]
+	public void PurchasePageShowsTheStoreAndRefusesToSell()
+	{
+		Harness.NewGame(() => { PastTutorial(); PlayerPrefs.SetInt("crystals", 0); PlayerPrefs.SetString("progress", "1:1:0:0:0"); });
+		Harness.Run("tap -58 -128");
+		Assert.Equal("You do not have enough tokens, sorry!", Harness.DialogText());
+		Harness.Run("key Return");
+		string dump = Harness.Dump();
+		foreach (string s in new string[] { "IAP1_header @", "\"1 token\"", "\"$0.99\"", "\"20 tokens\"", "\"$9.99\"" }) {
+			Assert.Contains(s, dump);
+		}
+		Harness.Run("key RightArrow");
+		Assert.Contains("\"A sack of gems\"", Harness.Dump());
+		Harness.Run("tap 100 116");
+		dump = Harness.Dump();
+		Assert.Contains("IAP3_header @", dump);
+		Assert.Contains("\"20 tokens and a chest of gems\"", dump);
+		Assert.Contains("\"$17.99\"", dump);
+		Harness.Run("key UpArrow");
+		Harness.Run("key Return");
+		Assert.Equal("Not available on this platform, sorry!", Harness.DialogText());
+		Harness.Run("key Return");
+		Assert.Null(Harness.DialogText());
+		Assert.Equal(1, Futile.GetStageAt(1).GetChildCount());
+		Harness.Run("key Escape");
+		Assert.Equal(0, Futile.GetStageAt(1).GetChildCount());
+		Assert.Equal(TDPageType.ResultPage, Page());
+		Assert.Contains("button_addhero @ -58,-128", Harness.Dump());
+	}
+
+	[Fact]
+	public void PartySelectShowsHeroesSellsStarsAndPlays()
+	{
+		Harness.NewGame(() => { PastTutorial(); PlayerPrefs.SetInt("gems", 1500); });
+		Harness.Run("key Return");
+		Assert.Equal(TDPageType.PartySelect, Page());
+		Harness.Run("key LeftArrow");
+		string dump = Harness.Dump();
+		Assert.Contains("\"16 of 16\"", dump);
+		Assert.Contains("hero16_bw @ 0,36", dump);
+		Assert.Contains("button_play_disabled @", dump);
+		Harness.Run("key RightArrow");
+		dump = Harness.Dump();
+		Assert.Contains("\"1 of 16\"", dump);
+		Assert.Contains("\"Knight\"", dump);
+		Assert.Contains("hero_stars0 @", dump);
+
+		Harness.Run("tap 60 34");
+		Assert.StartsWith("A sturdy swordsman", Harness.DialogText());
+		Assert.Contains("lvlinfo_1_off @", Harness.Dump());
+		Harness.Run("key Return");
+		Harness.Run("tap 44 -20");
+		Assert.Equal("Upgrade Knight to 1 stars for 1000 gems?", Harness.DialogText());
+		Harness.Run("key RightArrow");
+		Harness.Run("key Return");
+		Assert.Equal(500, TDGame.gems);
+		Assert.Equal(1, TDGame.LevelForHero(1));
+		Assert.Contains("lvlinfo_1 @", Harness.Dump());
+		Harness.Run("key Return");
+		Assert.Contains("hero_stars1 @", Harness.Dump());
+
+		Harness.Run("key Return");
+		Assert.Equal(TDPageType.ResultPage, Page());
+		Assert.Equal(new int[] { 1 }, TDGame.party.ToArray());
+	}
+
+	[Fact]
+	public void ResultPageSellsBuffsAndHeroesAndKeepsTheRun()
+	{
+		Harness.NewGame(PastTutorial);
+		Harness.Run("key Return");
+		Harness.Run("key Return");
+		Assert.Equal(TDPageType.ResultPage, Page());
+		string dump = Harness.Dump();
+		foreach (string s in new string[] { "stage_active", "stage_open", "stage_open_last", "kills_icon", "gem_icon", "party_1", "party_slash", "party_3", "crystals_1", "crystals_0" }) {
+			Assert.Contains(" " + s + " @", dump);
+		}
+
+		Harness.Run("tap -90 4");
+		Assert.StartsWith("Vitality Buff:", Harness.DialogText());
+		Harness.Run("key RightArrow");
+		Harness.Run("key Return");
+		Assert.Equal(9, TDGame.crystals);
+		Assert.Equal(1, TDGame.GetBoostsLeft("boost_vitality"));
+		Assert.Contains("boostfill_1 @ -90,24", Harness.Dump());
+		Harness.Run("tap -58 -128");
+		Assert.Equal("Add a random hero to your party for 1 token?", Harness.DialogText());
+		Harness.Run("key RightArrow");
+		Harness.Run("key Return");
+		Assert.Equal(8, TDGame.crystals);
+		Assert.Equal(2, TDGame.party.Count);
+		Assert.Contains(" party_2 @", Harness.Dump());
+		string progress = "1:1," + TDGame.party[1] + ":0:0:0";
+		Assert.Equal(progress, PlayerPrefs.GetString("progress"));
+
+		// The saved run opens the next start.
+		Harness.Restart();
+		Assert.Equal(TDPageType.ResultPage, Page());
+		Assert.Equal(progress, "1:" + string.Join(",", TDGame.party) + ":0:0:0");
+		Assert.Equal(8, TDGame.crystals);
+		// Back in room 1 refunds the added hero's token and drops the run.
+		Harness.Run("key Escape");
+		Assert.Equal(TDPageType.PartySelect, Page());
+		Assert.Equal(9, TDGame.crystals);
+		Assert.False(PlayerPrefs.HasKey("progress"));
 	}
 }
