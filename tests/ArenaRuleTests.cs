@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -13,10 +14,10 @@ public class ArenaRuleTests
 
 	/// <summary>
 	/// Hosts a server of its own on the served data file, changed, so that the scores sent and the
-	/// rewards handed out here are seen by no other test. Its gift goes to p-rowan alone, so games
-	/// started on it show no dialog.
+	/// rewards handed out in a test are seen by no other. Its gift goes to p-rowan alone, so other
+	/// players' games show no dialog at start.
 	/// </summary>
-	static string Serve(params string[] changes)
+	internal static string Serve(params string[] changes)
 	{
 		string data = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "events.json")).Replace("\"*\"", "\"p-rowan\"");
 		for (int i = 0; i < changes.Length; i += 2) {
@@ -24,11 +25,12 @@ public class ArenaRuleTests
 		}
 		string file = Path.GetTempFileName();
 		File.WriteAllText(file, data);
-		System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
 		l.Start();
 		int port = ((IPEndPoint)l.LocalEndpoint).Port;
 		l.Stop();
 		new GameServer(file).Start(port);
+		File.Delete(file);
 		return "http://localhost:" + port + "/";
 	}
 
@@ -45,6 +47,12 @@ public class ArenaRuleTests
 		form["event"] = eventID.ToString();
 		form["score"] = score.ToString();
 		return _http.PostAsync(url + "score", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+	}
+
+	static string Reward(string url, string player)
+	{
+		Dictionary<string, object> reward = Get(url + "reward?player=" + player);
+		return reward["tokens"] + " " + reward["rank"];
 	}
 
 	static string Gift(string url, string player)
@@ -68,9 +76,10 @@ public class ArenaRuleTests
 	}
 
 	/// <summary>
-	/// A new game whose client talks to the given server.
+	/// A new game of a player who may enter the arena, the prefs set by seed, whose client talks to
+	/// the given server during the test; then the address is the harness's again.
 	/// </summary>
-	static void Play(string url, Action test)
+	internal static void Play(string url, Action seed, Action test)
 	{
 		// Read and set in the seed: the harness sets the address when first used.
 		string old = null;
@@ -80,7 +89,9 @@ public class ArenaRuleTests
 				Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
 				PlayerPrefs.SetInt("tutcomplete", 1);
 				PlayerPrefs.SetString("scores", "90");
-				PlayerPrefs.SetString("TDEventCrew", "Old");
+				if (seed != null) {
+					seed();
+				}
 			});
 			test();
 		} finally {
@@ -91,12 +102,6 @@ public class ArenaRuleTests
 	static TDEventClient Client()
 	{
 		return (TDEventClient)Futile.instance.gameObject.GetComponent(typeof(TDEventClient));
-	}
-
-	static void Settle()
-	{
-		DateTime end = DateTime.Now.AddSeconds(1);
-		Harness.WaitFor(() => DateTime.Now > end);
 	}
 
 	[Fact]
@@ -124,12 +129,12 @@ public class ArenaRuleTests
 	public void RewardsGoByCrewRankAndGiftsToTheirPlayerEachOnce()
 	{
 		string url = Serve("\"gifts\": [", "\"gifts\": [ { \"player\": \"p-briar\", \"gems\": 5, \"message\": \"For you\" },");
-		Assert.Equal(15L, Convert.ToInt64(Get(url + "reward?player=p-sable")["tokens"]));
-		Dictionary<string, object> briar = Get(url + "reward?player=p-briar");
-		Assert.Equal("3 3", briar["tokens"] + " " + briar["rank"]);
-		Assert.Equal("0", Get(url + "reward?player=p-briar")["tokens"].ToString());
-		Assert.Equal("0", Get(url + "reward?player=p-wren")["tokens"].ToString());
-		Assert.Equal("0", Get(url + "reward?player=p-tansy")["tokens"].ToString());
+		// Ended events 1 and 2: Ironfang 1st then 2nd; Moonward 3rd; Ashcloak 4th wins nothing.
+		Assert.Equal("15 2", Reward(url, "p-oakley"));
+		Assert.Equal("3 3", Reward(url, "p-briar"));
+		Assert.Equal("0 0", Reward(url, "p-briar"));
+		Assert.Equal("0 0", Reward(url, "p-wren"));
+		Assert.Equal("0 0", Reward(url, "p-tansy"));
 		Assert.Equal("0 5 For you", Gift(url, "p-briar"));
 		Assert.Equal("0 0 ", Gift(url, "p-briar"));
 		Assert.Equal("2 0 A gift for every hero of the arena!", Gift(url, "p-rowan"));
@@ -139,9 +144,10 @@ public class ArenaRuleTests
 	[Fact]
 	public void ScoresCountOnlyInARunningEventAndWithUntamperedMobs()
 	{
-		Play(Serve("\"end\": \"+2d\"", "\"end\": \"-1m\""), () => {
+		Play(Serve("\"end\": \"+2d\"", "\"end\": \"-1m\""), null, () => {
 			Harness.Run("key UpArrow");
 			Harness.Run("key Return");
+			// Event 3 has ended: none runs.
 			Harness.WaitFor(() => Harness.Dump().Contains("\"No arena event is running. Come back soon!\""));
 			Harness.Run("key Return");
 			Assert.Equal("There is no arena event to fight in right now.", Harness.DialogText());
@@ -149,20 +155,22 @@ public class ArenaRuleTests
 			TDGame.mobs = 12;
 			Client().sendScore(TDGame.mobs);
 			Assert.Equal(0, Client().eventHighScore);
-			Assert.Contains("bad request", Post(TDEventClient.serverURL, NBUtils.playerID(), "Old", 3, 12));
+			Assert.Contains("bad request", Post(TDEventClient.serverURL, NBUtils.playerID(), "", 3, 12));
 		});
-		Play(Serve(), () => {
+		Play(Serve(), null, () => {
 			TDEventClient ec = Client();
 			ec.checkForEventIfNeeded();
 			Harness.WaitFor(() => ec.currentEvent != null);
-			Assert.Contains("bad request", Post(TDEventClient.serverURL, NBUtils.playerID(), "Old", 2, 12));
+			Assert.Contains("bad request", Post(TDEventClient.serverURL, NBUtils.playerID(), "", 2, 12));
 			TDGame.mobs = 7;
 			ec.sendScore(TDGame.mobs);
 			string query = "event?player=" + NBUtils.playerID();
 			Harness.WaitFor(() => Get(TDEventClient.serverURL + query)["best"].ToString() == "7");
+			// The count changed behind the mobs property, as a memory editor would.
 			typeof(TDGame).GetField("_mobs", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 40);
 			ec.sendScore(40);
-			Settle();
+			DateTime answered = DateTime.Now.AddSeconds(1);
+			Harness.WaitFor(() => DateTime.Now > answered);
 			Assert.Equal(7, ec.eventHighScore);
 			Assert.Equal("7", Get(TDEventClient.serverURL + query)["best"].ToString());
 		});
@@ -171,12 +179,13 @@ public class ArenaRuleTests
 	[Fact]
 	public void BoardsAreCachedForAMinuteAndDroppedWhenAScoreIsSent()
 	{
-		Play(Serve(), () => {
+		Play(Serve(), null, () => {
 			TDEventClient ec = Client();
 			TDEventLB first = null;
 			Assert.Null(ec.getEventLB(TDEventLBType.GlobalEvent, lb => first = lb));
 			Harness.WaitFor(() => first != null);
 			Assert.Same(first, ec.getEventLB(TDEventLBType.GlobalEvent, null));
+			// A minute on, the board is asked for again.
 			first.loadTime -= 60;
 			TDEventLB second = null;
 			Assert.Null(ec.getEventLB(TDEventLBType.GlobalEvent, lb => second = lb));
@@ -193,7 +202,7 @@ public class ArenaRuleTests
 	[Fact]
 	public void GuildNameTakesLettersAndDigitsUpTo16AndOkKeepsIt()
 	{
-		Play("http://localhost:1/", () => {
+		Play("http://localhost:1/", () => PlayerPrefs.SetString("TDEventCrew", "Old"), () => {
 			Harness.Run("key UpArrow");
 			Harness.Run("key Return");
 			Harness.Run("key RightArrow");

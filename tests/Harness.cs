@@ -13,7 +13,6 @@ using Xunit;
 public static class Harness
 {
 	public static readonly string prefsFile = Path.Combine(Path.GetTempPath(), "tdtests-" + Environment.ProcessId + ".txt");
-	static GameServer _server;
 
 	static Harness()
 	{
@@ -64,22 +63,6 @@ public static class Harness
 		il.Emit(System.Reflection.Emit.OpCodes.Call, t.TypeInitializer);
 		il.Emit(System.Reflection.Emit.OpCodes.Ret);
 		((Action)dm.CreateDelegate(typeof(Action)))();
-	}
-
-	/// <summary>
-	/// Hosts the server's stand-in on a free port and points the game at it.
-	/// </summary>
-	public static void StartServer()
-	{
-		if (_server == null) {
-			System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			_server = new GameServer(Path.Combine(AppContext.BaseDirectory, "events.json"));
-			_server.Start(port);
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://localhost:" + port + "/");
-		}
 	}
 
 	public static string Run(string command)
