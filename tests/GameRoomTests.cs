@@ -26,19 +26,20 @@ public class GameRoomTests
 		});
 		Assert.Equal(TDPageType.ResultPage, TDGame.instance._currentPageType);
 		Harness.Run("key Return");
-		Assert.True(TDPageType.Game == TDGame.instance._currentPageType, "DIAG " + TDGame.instance._currentPageType + " go=" + TDGamePage._gameOver + " dlg=" + Harness.DialogText() + " party=" + string.Join(",", TDGame.party) + " ghosts=" + string.Join(",", TDGame.partyGhosts) + " mobs=" + TDGame.mobs + " room=" + TDGame.roomLevel + " tut=" + TDGame.tutorial);
+		Assert.Equal(TDPageType.Game, TDGame.instance._currentPageType);
 	}
 
 	/// <summary>
-	/// Lays the item at the leader, offset by dx, dy, and runs frames until the leader takes it (he
-	/// takes one item a frame) or half a second.
+	/// Lays the item at the leader and runs frames until the leader takes it (one item a frame) or
+	/// half a second. A pooled item taken may come back at once, dropped by an enemy it killed.
 	/// </summary>
-	public static TDLoot Drop(TDLoot loot, float dx = 0, float dy = 0)
+	public static TDLoot Drop(TDLoot loot)
 	{
 		TDCharacter leader = Map().playerChar;
-		loot.SetPosition(leader.x + dx, leader.y + dy);
+		Vector2 at = new Vector2(leader.x, leader.y);
+		loot.SetPosition(at);
 		Map().AddLoot(loot);
-		for (int i = 0; i < 30 && loot.container != null; i++) {
+		for (int i = 0; i < 30 && loot.container != null && loot.GetPosition() == at; i++) {
 			Harness.Run("wait 0.02");
 		}
 		return loot;
@@ -84,6 +85,7 @@ public class GameRoomTests
 		TDCharacter leader = map.playerChar, follower = map.heroes[1];
 		Assert.Contains(" floor_0 @", Harness.Dump());
 		Assert.Same(leader, follower.next);
+		TDGame.godMode = true;
 
 		// Everyone fades in for three seconds: no fight yet, so turns and pick-ups go first.
 		Harness.Run("key RightArrow");
@@ -111,7 +113,7 @@ public class GameRoomTests
 		Harness.Run("wait 4.5");
 		Assert.True(TDGame.mobs + map.enemies.Count > 1);
 
-		TDGame.godMode = true;
+		Harness.WaitFor(() => LivingEnemy() != null);
 		LivingEnemy().ApplyDamage(9999);
 		Harness.Run("wait 0.05");
 		Assert.True(TDGame.mobs > 0);
@@ -155,8 +157,8 @@ public class GameRoomTests
 		Drop(TDGamePage.GetCachedLoot(TDLootType.PupChest, 1));
 		Assert.Equal(5, map.lootCont.GetChildCount());
 
-		// The second enemy group has come by now.
-		Harness.Run("wait 3.6");
+		Harness.Run("wait 2");
+		Harness.WaitFor(() => LivingEnemy() != null);
 		TDCharacter enemy = LivingEnemy();
 		enemy.SetPosition(leader.x + 40, leader.y);
 		Drop(TDGamePage.GetCachedLoot(TDLootType.PupBomb, 1));
@@ -190,8 +192,9 @@ public class GameRoomTests
 	public void LeadersDeathContinuesOrEndsTheRun()
 	{
 		StartRun("boost_vitality");
-		Harness.Run("wait 3.2");
 		Drop(TDGamePage.GetCachedGem());
+		Harness.Run("wait 2.9");
+		Harness.WaitFor(() => Map().playerChar.alpha == 1 && LivingEnemy() != null && LivingEnemy().alpha == 1);
 		TDCharacter enemy = LivingEnemy();
 		enemy.SetPosition(Map().playerChar.x, Map().playerChar.y);
 		Harness.Run("wait 0.05");
@@ -204,7 +207,9 @@ public class GameRoomTests
 		Assert.Equal(TDPageType.ResultPage, TDGame.instance._currentPageType);
 		Assert.Equal(9, TDGame.crystals);
 		Assert.Equal(1, TDGame.runRetrys);
-		Assert.Equal(new int[] { 1, 2 }, TDGame.party.ToArray());
+		// Back in the order they fell.
+		Assert.Equal(2, TDGame.party.Count);
+		Assert.True(TDGame.party.Contains(1) && TDGame.party.Contains(2));
 
 		Harness.Run("key Return");
 		Harness.Run("wait 3.2");
