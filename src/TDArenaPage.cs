@@ -265,9 +265,7 @@ public class TDArenaPage : TDPage
 
 	public override void HandleAddedToStage ()
 	{
-		// Assigned rather than added: this drops the handlers that leaderboards pages left behind,
-		// since they never take theirs off.
-		_eventClient.SignalError = HandleClientError;
+		_eventClient.SignalError += HandleClientError;
 		Futile.screen.SignalOrientationChange += DoLayout;
 		Futile.screen.SignalResize += HandleResize;
 		Futile.instance.SignalUpdate += HandleUpdate;

@@ -13,7 +13,7 @@ public class TDEventClient : MonoBehaviour
 	// Null until the server has answered once.
 	public TDEvent currentEvent;
 	public int eventHighScore;
-	public Action<bool> SignalError;
+	public event Action<bool> SignalError;
 	
 	private float _eventTime;
 	private bool _checkingEvent;

@@ -496,6 +496,7 @@ public class TDEventLBPage : TDPage
 	
 	public override void HandleRemovedFromStage ()
 	{
+		_eventClient.SignalError -= clientError;
 		Futile.screen.SignalOrientationChange -= DoLayout;
 		Futile.screen.SignalResize -= HandleResize;
 		Futile.instance.SignalUpdate -= HandleUpdate;
