@@ -112,12 +112,6 @@ public class FNode
 			_container.AddChild(this);
 	}
 
-	public void MoveToBack()
-	{
-		if (_container != null)
-			_container.AddChildAtIndex(this, 0);
-	}
-
 	public virtual void HandleAddedToStage()
 	{
 	}

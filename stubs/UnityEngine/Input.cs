@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         internal static HashSet<KeyCode> held = new HashSet<KeyCode>();
         internal static HashSet<KeyCode> down = new HashSet<KeyCode>();
-        internal static HashSet<KeyCode> up = new HashSet<KeyCode>();
         // Pressed and released within this frame.
         internal static HashSet<KeyCode> pressed = new HashSet<KeyCode>();
 
@@ -24,19 +23,9 @@ namespace UnityEngine
             return down.Contains(key);
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return up.Contains(key);
-        }
-
         public static bool anyKey
         {
             get { return held.Count > 0 || pressed.Count > 0; }
-        }
-
-        public static bool anyKeyDown
-        {
-            get { return down.Count > 0; }
         }
     }
 

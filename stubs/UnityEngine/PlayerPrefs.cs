@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: PlayerPrefs, kept in a text file. The path comes from the
 // PLAYERPREFS_FILE environment variable, else "playerprefs.txt" in the working folder. The first
-// use reads the file and Save writes it: one key a line, "type<TAB>key<TAB>value" with type i, f
-// or s, and backslash, tab and line breaks escaped in keys and values.
+// use reads the file and Save writes it: one key a line, "type<TAB>key<TAB>value" with type i or
+// s, and backslash, tab and line breaks escaped in keys and values.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -41,10 +41,6 @@ namespace UnityEngine
                             {
                                 _prefs[key] = int.Parse(value, CultureInfo.InvariantCulture);
                             }
-                            else if (parts[0] == "f")
-                            {
-                                _prefs[key] = float.Parse(value, CultureInfo.InvariantCulture);
-                            }
                             else
                             {
                                 _prefs[key] = value;
@@ -78,12 +74,6 @@ namespace UnityEngine
             return prefs.TryGetValue(key, out v) && v is int ? (int)v : defaultValue;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0.0f)
-        {
-            object v;
-            return prefs.TryGetValue(key, out v) && v is float ? (float)v : defaultValue;
-        }
-
         public static string GetString(string key, string defaultValue = "")
         {
             object v;
@@ -91,11 +81,6 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value)
-        {
-            prefs[key] = value;
-        }
-
-        public static void SetFloat(string key, float value)
         {
             prefs[key] = value;
         }
@@ -110,8 +95,8 @@ namespace UnityEngine
             StringBuilder sb = new StringBuilder();
             foreach (KeyValuePair<string, object> kv in prefs)
             {
-                string type = kv.Value is int ? "i" : kv.Value is float ? "f" : "s";
-                string value = kv.Value is float ? ((float)kv.Value).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
+                string type = kv.Value is int ? "i" : "s";
+                string value = Convert.ToString(kv.Value, CultureInfo.InvariantCulture);
                 sb.Append(type).Append('\t').Append(Escape(kv.Key)).Append('\t').Append(Escape(value)).Append('\n');
             }
             File.WriteAllText(path, sb.ToString());

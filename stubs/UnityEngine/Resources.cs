@@ -48,7 +48,6 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1.0f;
         public bool loop;
-        public bool mute;
         private bool _playing;
 
         public bool isPlaying
