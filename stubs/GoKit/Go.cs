@@ -6,8 +6,7 @@ using UnityEngine;
 public enum DuplicatePropertyRuleType
 {
 	None,
-	RemoveRunningProperty,
-	DontAddCurrentProperty
+	RemoveRunningProperty
 }
 
 public class Go : MonoBehaviour
@@ -25,8 +24,8 @@ public class Go : MonoBehaviour
 		return tween;
 	}
 
-	// A new tween on a property that a running tween of the same target already moves takes it
-	// over (RemoveRunningProperty) or leaves it alone (DontAddCurrentProperty).
+	// With RemoveRunningProperty, a new tween on a property that a running tween of the same
+	// target already moves takes it over.
 	public static void addTween(AbstractTween tween)
 	{
 		if (_instance == null || !_instance.enabled)
@@ -37,17 +36,14 @@ public class Go : MonoBehaviour
 		if (_tweens.Contains(tween))
 			return;
 		Tween added = tween as Tween;
-		if (added != null && duplicatePropertyRule != DuplicatePropertyRuleType.None)
+		if (added != null && duplicatePropertyRule == DuplicatePropertyRuleType.RemoveRunningProperty)
 		{
 			foreach (AbstractTween running in _tweens)
 			{
 				Tween other = running as Tween;
 				if (other == null || other.target != added.target)
 					continue;
-				if (duplicatePropertyRule == DuplicatePropertyRuleType.RemoveRunningProperty)
-					other.removeProperties(added);
-				else
-					added.removeProperties(other);
+				other.removeProperties(added);
 			}
 		}
 		_tweens.Add(tween);
