@@ -5,10 +5,8 @@ using UnityEngine;
 
 public struct FTouch
 {
-	public int fingerId;
 	public Vector2 position;
 	public TouchPhase phase;
-	public int tapCount;
 }
 
 public interface FSingleTouchableInterface
@@ -44,7 +42,6 @@ public class FTouchManager
 		FTouch touch = new FTouch();
 		touch.position = position;
 		touch.phase = phase;
-		touch.tapCount = 1;
 
 		if (phase == TouchPhase.Began)
 		{
@@ -67,15 +64,12 @@ public class FTouchManager
 		FSingleTouchableInterface target = _theSingleTouchable;
 		if (target == null)
 			return;
-		if (phase == TouchPhase.Moved || phase == TouchPhase.Stationary)
+		if (phase == TouchPhase.Moved)
 		{
 			target.HandleSingleTouchMoved(touch);
 			return;
 		}
 		_theSingleTouchable = null;
-		if (phase == TouchPhase.Ended)
-			target.HandleSingleTouchEnded(touch);
-		else
-			target.HandleSingleTouchCanceled(touch);
+		target.HandleSingleTouchEnded(touch);
 	}
 }

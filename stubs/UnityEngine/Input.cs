@@ -51,7 +51,6 @@ namespace UnityEngine
     {
         Began,
         Moved,
-        Stationary,
         Ended
     }
 }
