@@ -42,9 +42,10 @@ public class GameServer
 
 	public static void Main(string[] args)
 	{
+		string port = args.Length > 0 ? args[0] : "8642";
 		GameServer server = new GameServer(args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "events.json"));
-		server.Start(int.Parse(args.Length > 0 ? args[0] : "8642"));
-		Console.WriteLine("Game server listening on http://localhost:" + (args.Length > 0 ? args[0] : "8642") + "/");
+		server.Start(int.Parse(port));
+		Console.WriteLine("Game server listening on http://localhost:" + port + "/");
 		Thread.Sleep(Timeout.Infinite);
 	}
 
@@ -98,18 +99,11 @@ public class GameServer
 		thread.Start();
 	}
 
-	public void Stop()
-	{
-		_listener.Close();
-	}
-
 	void Serve()
 	{
 		while (true)
 		{
-			HttpListenerContext ctx;
-			try { ctx = _listener.GetContext(); }
-			catch (Exception) { return; }
+			HttpListenerContext ctx = _listener.GetContext();
 			NameValueCollection q = ctx.Request.QueryString;
 			if (ctx.Request.HttpMethod == "POST")
 				q = HttpUtility.ParseQueryString(new StreamReader(ctx.Request.InputStream).ReadToEnd());
