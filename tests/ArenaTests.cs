@@ -22,19 +22,7 @@ public class ArenaTests
 
 	static Color LabelColor(string text)
 	{
-		return Label(Futile.stage, text).color;
-	}
-
-	static FLabel Label(FContainer c, string text)
-	{
-		for (int i = 0; i < c.GetChildCount(); i++) {
-			FNode n = c.GetChildAt(i);
-			FLabel found = n is FContainer ? Label((FContainer)n, text) : n as FLabel;
-			if (found != null && found.text == text) {
-				return found;
-			}
-		}
-		return null;
+		return ((FLabel)Harness.Find(Futile.stage, n => n is FLabel && ((FLabel)n).text == text)).color;
 	}
 
 	static void WaitLoaded()
@@ -83,7 +71,7 @@ public class ArenaTests
 			Assert.Contains(" floor_arena @", Harness.Dump());
 			// The room is random: once the leader has faded in, a kill (of an enemy that no other
 			// follows, so that others live on) and his fall are forced.
-			TDMap map = (TDMap)TDGamePage.instance.GetChildAt(0);
+			TDMap map = GameRoomTests.Map();
 			Harness.WaitFor(() => map.playerChar.alpha >= 1);
 			map.enemies.Find(e => e.isAlive() && e.prev == null).ApplyDamage(9999);
 			map.playerChar.ApplyDamage(9999);

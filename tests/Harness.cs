@@ -88,6 +88,21 @@ public static class Harness
 		}
 	}
 
+	/// <summary>
+	/// The first node under the container, at any depth, that matches.
+	/// </summary>
+	public static FNode Find(FContainer container, Predicate<FNode> match)
+	{
+		for (int i = 0; i < container.GetChildCount(); i++) {
+			FNode n = container.GetChildAt(i);
+			FNode found = match(n) ? n : (n is FContainer ? Find((FContainer)n, match) : null);
+			if (found != null) {
+				return found;
+			}
+		}
+		return null;
+	}
+
 	public static string DialogText()
 	{
 		TDDialog dlg = TDDialogQueue.currentDialog();

@@ -20,29 +20,12 @@ public class MenuTests
 	static float Alpha(string element)
 	{
 		for (int i = 0; i < Futile.GetStageCount(); i++) {
-			FSprite s = Find(Futile.GetStageAt(i), element);
+			FNode s = Harness.Find(Futile.GetStageAt(i), n => n is FSprite && ((FSprite)n).element.name == element);
 			if (s != null) {
 				return s.alpha;
 			}
 		}
 		return -1;
-	}
-
-	static FSprite Find(FContainer c, string element)
-	{
-		for (int i = 0; i < c.GetChildCount(); i++) {
-			FNode n = c.GetChildAt(i);
-			if (n is FSprite && ((FSprite)n).element.name == element) {
-				return (FSprite)n;
-			}
-			if (n is FContainer) {
-				FSprite s = Find((FContainer)n, element);
-				if (s != null) {
-					return s;
-				}
-			}
-		}
-		return null;
 	}
 
 	[Fact]
