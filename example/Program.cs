@@ -2,6 +2,7 @@
 // GameObject, steps frames at 60 a second and takes commands from stdin, one a line:
 //   wait SECONDS | key KEYCODE (pressed for one frame, then a frame with none) | type TEXT
 //   tap X Y | swipe X1 Y1 X2 Y2 (points from the screen's centre) | focus 0|1 | dump
+// The end of the input quits, as Application.Quit does: the save is written and the program ends.
 using System;
 using System.Globalization;
 using System.Text;
@@ -22,6 +23,7 @@ public static class Program
 		while ((line = Console.ReadLine()) != null) {
 			Console.Write(Run(line));
 		}
+		Application.Quit();
 	}
 
 	public static void Start()

@@ -209,7 +209,8 @@ public class ArenaRuleTests
 			Harness.Run("key RightArrow");
 			Harness.Run("key Return");
 			Assert.Equal("Name your Guild:\n#Old", Harness.DialogText());
-			Harness.Run("type \b\b\b\bAb-1 _2!");
+			Backspace(4);
+			Harness.Run("type Ab-1 _2!");
 			Assert.Equal("Name your Guild:\n#Ab12", Harness.DialogText());
 			Harness.Run("type CDEFGHIJKLMNOPQRS");
 			Assert.Equal("Name your Guild:\n#Ab12CDEFGHIJKLMN", Harness.DialogText());
@@ -217,7 +218,7 @@ public class ArenaRuleTests
 			Harness.Run("key Return");
 			Assert.Equal("Old", PlayerPrefs.GetString("TDEventCrew"));
 			Harness.Run("key Return");
-			Harness.Run("type \b\b\b");
+			Backspace(3);
 			Harness.Run("key Return");
 			Assert.Equal("Old", PlayerPrefs.GetString("TDEventCrew"));
 			Harness.Run("key Return");
@@ -226,5 +227,12 @@ public class ArenaRuleTests
 			Assert.Equal("OldNew1", PlayerPrefs.GetString("TDEventCrew"));
 			Assert.Contains("\"Your Guild: #OldNew1\"", Harness.Dump());
 		});
+	}
+
+	static void Backspace(int times)
+	{
+		for (int i = 0; i < times; i++) {
+			Harness.Run("key Backspace");
+		}
 	}
 }

@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -110,6 +113,37 @@ public class MenuTests
 		Assert.True(NBSoundManager.IsPlayingMusic());
 		Harness.Run("tap 0 -116");
 		Assert.Equal(code, Harness.DialogText());
+	}
+
+	// The example as a program, on the tests' save: it must end by itself within the time.
+	static string Example(string input, bool endInput)
+	{
+		ProcessStartInfo psi = new ProcessStartInfo("dotnet", "Example.dll");
+		psi.WorkingDirectory = AppContext.BaseDirectory;
+		psi.Environment["PLAYERPREFS_FILE"] = Harness.prefsFile;
+		psi.RedirectStandardInput = true;
+		psi.RedirectStandardOutput = true;
+		using (Process p = Process.Start(psi)) {
+			p.StandardInput.Write(input);
+			if (endInput) {
+				p.StandardInput.Close();
+			}
+			bool ended = p.WaitForExit(30000);
+			if (!ended) {
+				p.Kill();
+			}
+			Assert.True(ended);
+			return p.StandardOutput.ReadToEnd();
+		}
+	}
+
+	[Fact]
+	public void QuitAndTheEndOfInputWriteTheSaveAndEndTheProgram()
+	{
+		File.Delete(Harness.prefsFile);
+		Example("tap 0 -4\ntap -160 74\n", true);
+		Assert.Contains("music\t0", File.ReadAllText(Harness.prefsFile));
+		Assert.DoesNotContain("page:", Example("key Escape\nkey RightArrow\nkey Return\ndump\n", false));
 	}
 
 	[Fact]

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: the application, the platform it runs on, the device and the
-// screen. This is a Linux program with no window: OpenURL, Quit and CaptureScreenshot print what
-// they would do.
+// screen. This is a Linux program with no window: OpenURL and CaptureScreenshot print what they
+// would do. Quit does what Unity's does: it writes PlayerPrefs, then ends the program.
 using System;
 
 namespace UnityEngine
@@ -36,7 +36,8 @@ namespace UnityEngine
 
         public static void Quit()
         {
-            Console.WriteLine("Application.Quit");
+            PlayerPrefs.Save();
+            Environment.Exit(0);
         }
 
         public static void CaptureScreenshot(string filename)

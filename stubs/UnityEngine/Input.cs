@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: keyboard input, set by the host through Host.PressKey,
-// Host.HoldKey and Host.TypeText.
+// Host.HoldKey and Host.TypeText; a Backspace pressed also reaches inputString as '\b'.
 using System.Collections.Generic;
 
 namespace UnityEngine
