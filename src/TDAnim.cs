@@ -120,7 +120,7 @@ public class TDAnim : FSprite
 					this.RemoveFromContainer();
 			}
 		}
-		else if (Time.time >= _nextFrameTime && _animFrames.Length > 1)
+		else if (Time.time >= _nextFrameTime && _animFrames.Length > 0)
 		{
 			_curFrame++;
 			

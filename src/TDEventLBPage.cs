@@ -519,9 +519,7 @@ public class TDEventLBPage : TDPage
 			}
 			daysDesc = hours + "h Left";
 		}
-		// The fallback name used for the first title is not repeated here, so with no stored crew
-		// the title becomes "#" followed by the time left.
-		_titleLbl.text = "#"+PlayerPrefs.GetString("TDEventCrew") + " " + daysDesc;
+		_titleLbl.text = "#"+PlayerPrefs.GetString("TDEventCrew", "Velrebex") + " " + daysDesc;
 		loadLB(lb);
 	}
 	

@@ -123,7 +123,7 @@ public class TDOptionsPage : TDPage
 		_faceBtn = new TDButton(PlayerPrefs.HasKey("frontenabled") ? "slider_on" : "slider_off");
 
 		// Replay and face-cam toggles appear only on devices that can record; elsewhere they are
-		// kept out of the focus order too.
+		// kept out of the focus order too. The face-cam toggle also needs replays on.
 		if(NBReplayManager.IsRecordingDeviceSupported())
 		{
 			AddChild(_replayBtn);
@@ -131,9 +131,12 @@ public class TDOptionsPage : TDPage
 			_buttons.Add(_replayBtn);
 			_replayBtn.SignalRelease += HandleReplayButton;
 			
-			AddChild(_faceBtn);
-			AddChild(_faceLbl);
-			_buttons.Add(_faceBtn);
+			if(!PlayerPrefs.HasKey("replaydisabled"))
+			{
+				AddChild(_faceBtn);
+				AddChild(_faceLbl);
+				_buttons.Add(_faceBtn);
+			}
 		}
 		
 		// Subscribed even when the face button is not shown; without a parent it cannot be
@@ -350,16 +353,18 @@ public class TDOptionsPage : TDPage
 		if(PlayerPrefs.HasKey("replaydisabled"))
 		{
 			PlayerPrefs.DeleteKey("replaydisabled");
-			// Turning replay recording off also hides the face-cam toggle, though _faceBtn stays
-			// in _buttons, so the controller can still land on it.
+			// Turning replay recording off hides the face-cam toggle and takes it out of the
+			// controller's focus order; turning it on puts it back after the replay toggle.
 			AddChild(_faceBtn);
 			AddChild(_faceLbl);
+			_buttons.Insert(_buttons.IndexOf(_replayBtn) + 1, _faceBtn);
 		}
 		else
 		{
 			PlayerPrefs.SetInt("replaydisabled",1);
 			RemoveChild(_faceBtn);
 			RemoveChild(_faceLbl);
+			_buttons.Remove(_faceBtn);
 		}
 		// The slider is redrawn from the saved key rather than from the branch taken, so art and
 		// stored state cannot drift apart.

@@ -440,7 +440,7 @@ public class TDPurchasePage : TDPage, FSingleTouchableInterface
         // orientation.
         _tabRect.x = _tab.x - _tab.width/2;
         _tabRect.y = _tab.y + _tab.height;
-        _tabRect.yMin -= _tab.height;
+        _tabRect.y -= _tab.height;
         TDGame.Log("_tab.textureRect: "+_tabRect.xMin+","+_tabRect.yMin);
         TDGame.Log("Touch:"+touch.position.x+","+touch.position.y);
         if(_tabRect.Contains(touch.position)){

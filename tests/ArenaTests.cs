@@ -135,6 +135,15 @@ public class ArenaTests
 			Harness.WaitFor(() => Harness.DialogText() == "There was an error talking to the server. Please try again later.");
 			Harness.Run("key Return");
 			Assert.Contains("page: MainMenu", Harness.Dump());
+			// The page left earlier no longer answers the server's errors.
+			Harness.Run("key UpArrow");
+			Harness.Run("key Return");
+			Harness.Run("key RightArrow");
+			Harness.Run("key Return");
+			Harness.WaitFor(() => Harness.DialogText() == "There was an error talking to the server. Please try again later.");
+			Harness.Run("key Return");
+			Assert.Null(Harness.DialogText());
+			Assert.Contains("page: MainMenu", Harness.Dump());
 		});
 	}
 

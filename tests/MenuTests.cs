@@ -264,7 +264,8 @@ public class MenuTests
 		Harness.Run("key Return");
 		Assert.Equal(TDPageType.ResultPage, Page());
 		string dump = Harness.Dump();
-		foreach (string s in new string[] { "stage_active", "stage_open", "stage_open_last", "kills_icon", "gem_icon", "party_1", "party_slash", "party_3", "crystals_1", "crystals_0" }) {
+		// Room 1 unlocks hero 6, shown as a statue.
+		foreach (string s in new string[] { "stage_road", "stage_active", "stage_open", "stage_open_last", "hero6_d2", "kills_icon", "gem_icon", "party_1", "party_slash", "party_3", "crystals_1", "crystals_0" }) {
 			Assert.Contains(" " + s + " @", dump);
 		}
 
