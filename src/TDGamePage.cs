@@ -491,7 +491,8 @@ public class TDGamePage : TDPage, FSingleTouchableInterface {
 		TDGame.SetBoostsLeft("boost_swiftness", 0);
 		TDGame.SetBoostsLeft("boost_shield", 0);
 		TDGame.SetBoostsLeft("boost_attack", 0);
-		PlayerPrefs.DeleteKey("progress");
+		// An arena run saves no progress, so a saved run stays.
+		if (!guildMode) { PlayerPrefs.DeleteKey("progress"); }
 		if (guildMode) {
 			TDEventClient ec = (TDEventClient)Futile.instance.gameObject.GetComponent(typeof(TDEventClient));
 			ec.sendScore(TDGame.mobs);

@@ -818,13 +818,13 @@ public class TDResultPage : TDPage {
 			_buttons[_btnIdx].sprite.alpha = 1f;
 		} else if (NBUtils.backSelected()) {
 			// Backing out of the first room refunds one token for each hero beyond the first,
-			// clears the saved run, and returns to party select.
+			// clears the run and its save (an arena run has none), and returns to party select.
 			if (TDGame.roomLevel == 1) {
 				if (TDGame.party.Count > 1) {
 					TDGame.crystals += TDGame.party.Count - 1;
 				}
-				PlayerPrefs.DeleteKey("progress");
-				TDGame.party.Clear();
+				if (!guildMode) { PlayerPrefs.DeleteKey("progress"); }
+				TDGame.instance.ResetGameVars();
 				Dictionary<String,Object> args = new Dictionary<string, object>();
 				// Guild mode refunds one more token.
 				if (guildMode) { TDGame.crystals += 1; args["guildmode"] = 1; }

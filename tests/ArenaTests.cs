@@ -57,6 +57,8 @@ public class ArenaTests
 	public void ArenaRunSendsItsScoreAndTheResultPageShowsTheBest()
 	{
 		Arena(() => PlayerPrefs.SetString("TDEventCrew", "Runners"), () => {
+			// A run saved before, as the pause's Quit leaves it, outlives the arena's runs.
+			PlayerPrefs.SetString("progress", "3:2,5:120:45:1");
 			int tokens = TDGame.crystals;
 			Harness.Run("key Return");
 			string dump = Harness.Dump();
@@ -88,6 +90,9 @@ public class ArenaTests
 			dump = Harness.Dump();
 			Assert.Contains("page: ResultPage", dump);
 			Assert.Contains("\"top " + score + "\" @ 222,135", dump);
+			Harness.Run("key Escape");
+			Assert.Contains("page: PartySelect", Harness.Dump());
+			Assert.Equal("3:2,5:120:45:1", PlayerPrefs.GetString("progress"));
 		});
 	}
 

@@ -226,6 +226,17 @@ public class GameRoomTests
 		Assert.Equal(0, TDGame.GetBoostsLeft("boost_vitality"));
 		Assert.False(PlayerPrefs.HasKey("progress"));
 		Assert.Equal(0, TDGame.mobs);
+
+		// Backing out of room 1 after a continue leaves nothing of the run to the next.
+		StartRun();
+		Harness.Run("wait 3.2");
+		Map().playerChar.ApplyDamage(9999);
+		Harness.Run("wait 0.05");
+		Harness.Run("key RightArrow");
+		Harness.Run("key Return");
+		Harness.Run("key Escape");
+		Assert.Equal(TDPageType.PartySelect, TDGame.instance._currentPageType);
+		Assert.Equal(0, TDGame.runRetrys);
 	}
 
 	[Fact]
