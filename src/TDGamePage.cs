@@ -491,11 +491,12 @@ public class TDGamePage : TDPage, FSingleTouchableInterface {
 		TDGame.SetBoostsLeft("boost_swiftness", 0);
 		TDGame.SetBoostsLeft("boost_shield", 0);
 		TDGame.SetBoostsLeft("boost_attack", 0);
-		// An arena run saves no progress, so a saved run stays.
-		if (!guildMode) { PlayerPrefs.DeleteKey("progress"); }
 		if (guildMode) {
 			TDEventClient ec = (TDEventClient)Futile.instance.gameObject.GetComponent(typeof(TDEventClient));
 			ec.sendScore(TDGame.mobs);
+		} else {
+			// An arena run saves no progress, so only a normal run's save is deleted.
+			PlayerPrefs.DeleteKey("progress");
 		}
 		TDGame.instance.ResetGameVars();
 		TDGame.instance.GoToPage(TDPageType.PartySelect, args);

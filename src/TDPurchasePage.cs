@@ -439,8 +439,7 @@ public class TDPurchasePage : TDPage, FSingleTouchableInterface
         // The rectangle is rebuilt in screen space each touch, since _tab moves with layout and
         // orientation.
         _tabRect.x = _tab.x - _tab.width/2;
-        _tabRect.y = _tab.y + _tab.height;
-        _tabRect.y -= _tab.height;
+        _tabRect.y = _tab.y;
         TDGame.Log("_tab.textureRect: "+_tabRect.xMin+","+_tabRect.yMin);
         TDGame.Log("Touch:"+touch.position.x+","+touch.position.y);
         if(_tabRect.Contains(touch.position)){
