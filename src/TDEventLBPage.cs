@@ -53,25 +53,25 @@ public class TDEventLBPage : TDPage
 		_bg = new FSprite("bg_gradient");
 		AddChild(_bg);
 		
-		// Despite its name this takes the larger screen side, so the flame row covers the full
+		// This takes the larger screen side, so the flame row covers the full
 		// width in either orientation. For example, width 1024 with 200-pixel frames gives
 		// ceil(5.12) = 6 flames.
-		int smallScreenDim = (int)(Futile.screen.width > Futile.screen.height ? Futile.screen.width : Futile.screen.height);
+		int largerScreenSide = (int)(Futile.screen.width > Futile.screen.height ? Futile.screen.width : Futile.screen.height);
 
-		FSprite temp = new FSprite("firewall_1");
+		FSprite tempFlame = new FSprite("firewall_1");
 		// The temporary sprite exists only to measure a frame width; it is never added to the
 		// stage.
-		flameWidth = (int)temp.width;
+		flameWidth = (int)tempFlame.width;
 		
-		int num = (int)Math.Ceiling((float)smallScreenDim / (float)flameWidth);
-		for (int i = 0; i < num; i++)
+		int flameCount = (int)Math.Ceiling((float)largerScreenSide / flameWidth);
+		for (int i = 0; i < flameCount; i++)
 		{
-			TDAnim thisArc = new TDAnim("firewall_", 0.1f);
-			thisArc.loop = true;
-			thisArc.SetAnchor(0f, 0f);
-			thisArc.shader = FShader.Additive;
-			AddChild(thisArc);
-			_flames.Add(thisArc);
+			TDAnim flame = new TDAnim("firewall_", 0.1f);
+			flame.loop = true;
+			flame.SetAnchor(0f, 0f);
+			flame.shader = FShader.Additive;
+			AddChild(flame);
+			_flames.Add(flame);
 		}
 	
 		_tlCorner = new FSprite("corner_topleft");
@@ -123,7 +123,7 @@ public class TDEventLBPage : TDPage
 		// The back button starts as the controller selection, which matches _btnLvlIdx 0.
 		_btnSelIdx = _buttons.IndexOf(_backButton);
 		AddChild(_backButton);
-		_backButton.SignalRelease += HandlBackButton;
+		_backButton.SignalRelease += HandleBackButton;
 		
 		_helpButton = new TDButton("button_help");
 		_buttons.Add(_helpButton);
@@ -167,9 +167,9 @@ public class TDEventLBPage : TDPage
 		
 		for (int i = 0; i < _flames.Count; i++)
 		{
-			TDAnim thisArc = _flames[i];
-			thisArc.x = -Futile.screen.halfWidth + flameWidth*i;
-			thisArc.y = -Futile.screen.halfHeight;
+			TDAnim flame = _flames[i];
+			flame.x = -Futile.screen.halfWidth + flameWidth*i;
+			flame.y = -Futile.screen.halfHeight;
 		}
 		
 		// tl corner
@@ -203,10 +203,10 @@ public class TDEventLBPage : TDPage
 		}
 		
 		// The tabs straddle the panel's top edge, two thirds of each tab lying inside it.
-		float yy = _lbBg.y + _lbBg.height/2 - _inGuildBtn.sprite.height/3;
-		_pastBtn.y = yy;
-		_guildBtn.y = yy;
-		_inGuildBtn.y = yy;
+		float tabY = _lbBg.y + _lbBg.height/2 - _inGuildBtn.sprite.height/3;
+		_pastBtn.y = tabY;
+		_guildBtn.y = tabY;
+		_inGuildBtn.y = tabY;
 		
 		_myScoreBtn.y = _lbBg.y - _lbBg.height/2;
 		
@@ -217,10 +217,10 @@ public class TDEventLBPage : TDPage
 		_helpButton.y = _titleLbl.y + _helpButton.height/6;
 	}
 	
-	private void HandlBackButton (TDButton button)
+	private void HandleBackButton (TDButton button)
 	{
-		Dictionary<string, object> nullArg = new Dictionary<string, object>();
-		TDGame.instance.GoToPage(TDPageType.ArenaPage, nullArg);
+		Dictionary<string, object> args = new Dictionary<string, object>();
+		TDGame.instance.GoToPage(TDPageType.ArenaPage, args);
 	}
 	
 	private void HandleHelpButton (TDButton button)
@@ -468,7 +468,7 @@ public class TDEventLBPage : TDPage
 			if(_btnSelIdx == _buttons.IndexOf(_helpButton)){
 				HandleHelpButton(_helpButton);
 			}else if(_btnSelIdx == _buttons.IndexOf(_backButton)){
-				HandlBackButton(_backButton);
+				HandleBackButton(_backButton);
 			}else if(_btnSelIdx == _buttons.IndexOf(_myScoreBtn)){
 				HandleMyScoreButton(_myScoreBtn);
 			}else if(_btnSelIdx == _buttons.IndexOf(_inGuildBtn)){
@@ -480,7 +480,7 @@ public class TDEventLBPage : TDPage
 			}
 		}
 		else if(NBUtils.backSelected(false)){
-			HandlBackButton(_backButton);
+			HandleBackButton(_backButton);
 		}
 	}
 	
@@ -592,7 +592,7 @@ public class TDEventLBPage : TDPage
 	
 	public void clientErrorConfirm (TDDialog dlg)
 	{
-		Dictionary<string, object> nullArg = new Dictionary<string, object>();
-		TDGame.instance.GoToPage(TDPageType.MainMenu, nullArg);
+		Dictionary<string, object> args = new Dictionary<string, object>();
+		TDGame.instance.GoToPage(TDPageType.MainMenu, args);
 	}
 }
