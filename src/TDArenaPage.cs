@@ -53,7 +53,7 @@ public class TDArenaPage : TDPage
 		int maxSize = (int)(Futile.screen.width > Futile.screen.height ? Futile.screen.width : Futile.screen.height);
 		FSprite tempFlame = new FSprite("firewall_1");
 		flameWidth = (int)tempFlame.width;
-		int flameCount = (int)Math.Ceiling((float)maxSize / (float)flameWidth);
+		int flameCount = (int)Math.Ceiling((float)maxSize / flameWidth);
 		for(int i = 0; i < flameCount; ++i)
 		{
 			TDAnim flame = new TDAnim("firewall_", 0.1f);
