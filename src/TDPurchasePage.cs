@@ -297,20 +297,20 @@ public class TDPurchasePage : TDPage, FSingleTouchableInterface
             pricelbl.SetPosition(-30,-btn.height/4f*2.5f);
         }
         
-		float _gemSpace = 10;
+		float gemSpace = 10;
 		// The width is measured before SetScore, so a change in digit count is placed correctly
 		// only on the next layout.
-		float fullWidth = _gemLabel.width + _crystalLabel.width + _gemSpace;
+		float fullWidth = _gemLabel.width + _crystalLabel.width + gemSpace;
 		
         _gemLabel.SetScore(TDGame.gems);
 		_crystalLabel.SetScore(TDGame.crystals);
 		
 		// This centres the gem and crystal pair around x = 0. For example, widths 100 and 80 give
 		// fullWidth 190 and gem x -100.
-		_gemLabel.x = -fullWidth/2 - _gemSpace/2;
+		_gemLabel.x = -fullWidth/2 - gemSpace/2;
 		_gemLabel.y = Futile.screen.halfHeight - 8;
 		
-		_crystalLabel.x = _gemLabel.x + _gemLabel.width + _gemSpace/2;
+		_crystalLabel.x = _gemLabel.x + _gemLabel.width + gemSpace/2;
 		_crystalLabel.y = _gemLabel.y;
         
     }
@@ -435,14 +435,14 @@ public class TDPurchasePage : TDPage, FSingleTouchableInterface
     
     public bool HandleSingleTouchBegan (FTouch touch)
     {
-        Rect _tabRect =  _tab.textureRect;
+        Rect tabRect =  _tab.textureRect;
         // The rectangle is rebuilt in screen space each touch, since _tab moves with layout and
         // orientation.
-        _tabRect.x = _tab.x - _tab.width/2;
-        _tabRect.y = _tab.y;
-        TDGame.Log("_tab.textureRect: "+_tabRect.xMin+","+_tabRect.yMin);
+        tabRect.x = _tab.x - _tab.width/2;
+        tabRect.y = _tab.y;
+        TDGame.Log("_tab.textureRect: "+tabRect.xMin+","+tabRect.yMin);
         TDGame.Log("Touch:"+touch.position.x+","+touch.position.y);
-        if(_tabRect.Contains(touch.position)){
+        if(tabRect.Contains(touch.position)){
             float posx = touch.position.x - (_tab.x - _tab.width/2);
             // The header is split into three equal tab zones. For example, width 600 and posx 250
             // give tab 1.
@@ -476,16 +476,16 @@ public class TDPurchasePage : TDPage, FSingleTouchableInterface
         
 		// This repeats the DoLayout label code every frame so totals changed elsewhere, such as by
 		// a video reward, appear at once.
-		float _gemSpace = 10;
-		float fullWidth = _gemLabel.width + _crystalLabel.width + _gemSpace;
+		float gemSpace = 10;
+		float fullWidth = _gemLabel.width + _crystalLabel.width + gemSpace;
 		
         _gemLabel.SetScore(TDGame.gems);
 		_crystalLabel.SetScore(TDGame.crystals);
 		
-		_gemLabel.x = -fullWidth/2 - _gemSpace/2;
+		_gemLabel.x = -fullWidth/2 - gemSpace/2;
 		_gemLabel.y = Futile.screen.halfHeight - 8;
 		
-		_crystalLabel.x = _gemLabel.x + _gemLabel.width + _gemSpace/2;
+		_crystalLabel.x = _gemLabel.x + _gemLabel.width + gemSpace/2;
 		_crystalLabel.y = _gemLabel.y;
         
         // This is set every frame while the page is up. It is cleared only in
