@@ -37,7 +37,7 @@ public class TDMainMenuPage :TDPage
 	private TweenChain chainBtn;
 	private TweenChain chainBadge;
 	private TweenChain chainLbl;
-	private TweenChain chainBtnLbl;
+	private TweenChain chainHover;
 	
 	
 	public TDMainMenuPage(Dictionary<string, object> args) : base(args) 
@@ -56,11 +56,11 @@ public class TDMainMenuPage :TDPage
 		
 		// The flame strip must cover the longer screen side so a rotation to the other orientation
 		// needs no new tiles; e.g. 1136 wide with 256-pixel frames gives ceil(4.44) = 5 tiles.
-		int big = (int)(Futile.screen.width > Futile.screen.height ? Futile.screen.width : Futile.screen.height);
+		int longerSide = (int)(Futile.screen.width > Futile.screen.height ? Futile.screen.width : Futile.screen.height);
 		
-		FSprite tmp = new FSprite("firewall_1");
-		flameWidth = (int)tmp.width;
-		int tileCount = (int)Mathf.Ceil((float)big / (float)flameWidth);
+		FSprite flameFrame = new FSprite("firewall_1");
+		flameWidth = (int)flameFrame.width;
+		int tileCount = (int)Mathf.Ceil((float)longerSide / flameWidth);
 		
 		for(int i=0; i<tileCount; i++){
 			TDAnim flame = new TDAnim("firewall_", 0.1f);
@@ -95,12 +95,12 @@ public class TDMainMenuPage :TDPage
 
 		if (TDGame.tutorial)
 		{
-			Tween tw2 = new Tween(_playButton, 0.5f, new TweenConfig().floatProp("scale", 1.1f));
-			Tween tw3 = new Tween(_playButton, 0.5f, new TweenConfig().floatProp("scale",  1f));
+			Tween playGrow = new Tween(_playButton, 0.5f, new TweenConfig().floatProp("scale", 1.1f));
+			Tween playShrink = new Tween(_playButton, 0.5f, new TweenConfig().floatProp("scale",  1f));
 		
 			chainBtn = new TweenChain();
 			chainBtn.setIterations(-1, LoopType.PingPong);
-			chainBtn.append(tw2).append(tw3);
+			chainBtn.append(playGrow).append(playShrink);
 		
 			chainBtn.play();
 		}
@@ -114,37 +114,37 @@ public class TDMainMenuPage :TDPage
 		AddChild(_shopButton);
 		_shopButton.SignalRelease += HandleShopButton;
 		
-		int canBuy = TDShopPage.AffordableUnlockableItems();
+		int affordableCount = TDShopPage.AffordableUnlockableItems();
 		// The badge is hidden during the tutorial because the shop handler refuses entry until it
 		// is finished.
-		if (canBuy > 0 && !TDGame.tutorial) {
-			FSprite newItem = new FSprite("shopbadge");
-			FLabel shopCnt = new FLabel("TDGameFont", canBuy.ToString());
+		if (affordableCount > 0 && !TDGame.tutorial) {
+			FSprite badge = new FSprite("shopbadge");
+			FLabel shopCnt = new FLabel("TDGameFont", affordableCount.ToString());
 			
-			_shopButton.AddChild(newItem);
+			_shopButton.AddChild(badge);
 			_shopButton.AddChild(shopCnt);
 			
-			newItem.SetPosition(12, 44);
+			badge.SetPosition(12, 44);
 			// The count is offset one pixel left and down from the badge centre; both pulse on
 			// separate chains with equal timing so they stay in step.
-			shopCnt.SetPosition(newItem.x - 1, newItem.y - 1);
+			shopCnt.SetPosition(badge.x - 1, badge.y - 1);
 			
-			Tween tw2 = new Tween(newItem, 0.5f, new TweenConfig().floatProp("scale", 1.25f));
-			Tween tw3 = new Tween(newItem, 0.5f, new TweenConfig().floatProp("scale",  1f));
+			Tween badgeGrow = new Tween(badge, 0.5f, new TweenConfig().floatProp("scale", 1.25f));
+			Tween badgeShrink = new Tween(badge, 0.5f, new TweenConfig().floatProp("scale",  1f));
 		
 			chainBadge = new TweenChain();
 			chainBadge.setIterations(-1, LoopType.PingPong);
-			chainBadge.append(tw2).append(tw3);
+			chainBadge.append(badgeGrow).append(badgeShrink);
 		
 			chainBadge.play();
 			
 			
-			Tween tw4 = new Tween(shopCnt, 0.5f, new TweenConfig().floatProp("scale", 1.25f));
-			Tween tw5 = new Tween(shopCnt, 0.5f, new TweenConfig().floatProp("scale",  1f));
+			Tween countGrow = new Tween(shopCnt, 0.5f, new TweenConfig().floatProp("scale", 1.25f));
+			Tween countShrink = new Tween(shopCnt, 0.5f, new TweenConfig().floatProp("scale",  1f));
 		
 			chainLbl = new TweenChain();
 			chainLbl.setIterations(-1, LoopType.PingPong);
-			chainLbl.append(tw4).append(tw5);
+			chainLbl.append(countGrow).append(countShrink);
 		
 			chainLbl.play();
 			
@@ -207,21 +207,21 @@ public class TDMainMenuPage :TDPage
 	
 	
 	/// <summary>
-	/// Each call makes a new looping chain and overwrites chainBtnLbl, so only the latest one is
+	/// Each call makes a new looping chain and overwrites chainHover, so only the latest one is
 	/// completed on removal.
 	/// </summary>
 	private void HoverButton()
 	{
 		TDButton btn = _buttons[_btnIdx];
 		
-		Tween tw2 = new Tween(btn, 0.3f, new TweenConfig().floatProp("scale", 1.05f));
-		Tween tw3 = new Tween(btn, 0.3f, new TweenConfig().floatProp("scale",  0.95f));
+		Tween grow = new Tween(btn, 0.3f, new TweenConfig().floatProp("scale", 1.05f));
+		Tween shrink = new Tween(btn, 0.3f, new TweenConfig().floatProp("scale",  0.95f));
 		
-		chainBtnLbl = new TweenChain();
-		chainBtnLbl.setIterations(-1, LoopType.PingPong);
-		chainBtnLbl.append(tw2).append(tw3);
+		chainHover = new TweenChain();
+		chainHover.setIterations(-1, LoopType.PingPong);
+		chainHover.append(grow).append(shrink);
 	
-		chainBtnLbl.play();
+		chainHover.play();
 	}
 	
 	
@@ -296,18 +296,18 @@ public class TDMainMenuPage :TDPage
 			
 			// In portrait the three small buttons sit a third of the way down the gap between the
 			// logo bottom and the Play button, and the optional second row at two thirds.
-			float scrTop = _logo.y - _logo.height;
-			float verticalSpaceForButtons = Mathf.Abs(_playButton.y - scrTop);
+			float logoBottom = _logo.y - _logo.height;
+			float verticalSpaceForButtons = Mathf.Abs(_playButton.y - logoBottom);
 			
 			_shopButton.x = 0;
-			_shopButton.y = (scrTop - verticalSpaceForButtons / 3);
+			_shopButton.y = (logoBottom - verticalSpaceForButtons / 3);
 			
 			_optionsButton.y = _questButton.y = _shopButton.y;
 			_questButton.x = _shopButton.x - _shopButton.width - 8;
 			_optionsButton.x = _shopButton.x + _shopButton.width + 8;
 			
 			_awardsButton.x = -_shopButton.width/2 - 4;
-			_awardsButton.y = (scrTop - verticalSpaceForButtons * 2/3 - 8);
+			_awardsButton.y = (logoBottom - verticalSpaceForButtons * 2/3 - 8);
 			_gamesButton.x = _shopButton.width/2 + 4;
 			_gamesButton.y = _awardsButton.y;
 			// With only the games button present it is centred instead of offset right.
@@ -591,7 +591,7 @@ public class TDMainMenuPage :TDPage
 		if (chainBtn != null) chainBtn.complete();
 		if (chainBadge != null) chainBadge.complete();
 		if (chainLbl != null) chainLbl.complete();
-		if (chainBtnLbl != null) chainBtnLbl.complete();
+		if (chainHover != null) chainHover.complete();
 		
 		
 		base.HandleRemovedFromStage();
