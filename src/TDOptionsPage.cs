@@ -56,7 +56,7 @@ public class TDOptionsPage : TDPage
 		flameWidth = (int)tempFlame.width;
 		// Enough flame tiles to cover the longer screen side, so the strip still spans the width
 		// after rotating; e.g. 1136 / 100 rounds up to 12 tiles.
-		int flameCount = (int)Math.Ceiling((float)maxSize / (float)flameWidth);
+		int flameCount = (int)Math.Ceiling((float)maxSize / flameWidth);
 		for(int i = 0; i < flameCount; ++i)
 		{
 			TDAnim flame = new TDAnim("firewall_", 0.1f);
