@@ -133,21 +133,21 @@ public class TDShopPage : TDPage
 	/// anything can be bought.
 	/// </summary>
 	public static int NextAffordableItemIndex() {
-		int foundIndex = 0;
-		for(int n1 = 0; n1 < upgradeItems.Length; n1++) {
-			if (TDGame.GetUpgradeLevel(upgradeItems[n1]) < maxUpgradeLvls[n1] && TDGame.gems >= UnlockItemCost(n1)) {
-				return n1;
+		int fallbackIndex = 0;
+		for(int itemIndex = 0; itemIndex < upgradeItems.Length; itemIndex++) {
+			if (TDGame.GetUpgradeLevel(upgradeItems[itemIndex]) < maxUpgradeLvls[itemIndex] && TDGame.gems >= UnlockItemCost(itemIndex)) {
+				return itemIndex;
 			}
 		}
-		return foundIndex;
+		return fallbackIndex;
 	}
 	/// <summary>
 	/// Uses the same test as NextAffordableItemIndex; keep the two conditions in step.
 	/// </summary>
 	public static int AffordableUnlockableItems() {
 		int unlockableItems = 0;
-		for(int n1 = 0; n1 < upgradeItems.Length; n1++) {
-			if (TDGame.GetUpgradeLevel(upgradeItems[n1]) < maxUpgradeLvls[n1] && TDGame.gems >= UnlockItemCost(n1)) {
+		for(int itemIndex = 0; itemIndex < upgradeItems.Length; itemIndex++) {
+			if (TDGame.GetUpgradeLevel(upgradeItems[itemIndex]) < maxUpgradeLvls[itemIndex] && TDGame.gems >= UnlockItemCost(itemIndex)) {
 				unlockableItems++;
 			}
 		}
@@ -163,12 +163,12 @@ public class TDShopPage : TDPage
 		
 		// Uses the longer screen side so the flame row still covers the width after an orientation
 		// change.
-		int bgWidth = (int)((Futile.screen.width > Futile.screen.height) ? Futile.screen.width : Futile.screen.height);
+		int longerSide = (int)((Futile.screen.width > Futile.screen.height) ? Futile.screen.width : Futile.screen.height);
 		FSprite templateSprite = new FSprite("firewall_1");
 		flameWidth = (int)templateSprite.width;
 		// Rounds up so the last tile covers any leftover width, e.g. 1024 wide with 100 wide tiles
 		// gives 11 tiles.
-		int numTiles = (int)Math.Ceiling((float)bgWidth / flameWidth);
+		int numTiles = (int)Math.Ceiling((float)longerSide / flameWidth);
 		
 		for (int n = 0; n < numTiles; ++n)
 		{
@@ -180,11 +180,11 @@ public class TDShopPage : TDPage
 			_flames.Add(flame);
 		}
 
-		for(int n1 = 0; n1 < upgradeItems.Length; n1++) {
-			FSprite fs = new FSprite(upgradeItems[n1]);
-			_tinyitems.Add(fs);
-			fs.alpha = 0.5f;
-			AddChild(fs);
+		for(int itemIndex = 0; itemIndex < upgradeItems.Length; itemIndex++) {
+			FSprite tinyItem = new FSprite(upgradeItems[itemIndex]);
+			_tinyitems.Add(tinyItem);
+			tinyItem.alpha = 0.5f;
+			AddChild(tinyItem);
 		}
 
 		_tlCorner = new FSprite("corner_topleft");
@@ -349,12 +349,12 @@ public class TDShopPage : TDPage
 
 		// Centres the gem and crystal labels as a pair across the top.
 		float marginW = 10f;
-		float leftX = _gemLabel.width + _crystalLabel.width + marginW;
+		float pairWidth = _gemLabel.width + _crystalLabel.width + marginW;
 		// Widths are read before SetScore, so the spacing lags one frame behind a change in digit
 		// count until HandleUpdate redoes it.
 		_gemLabel.SetScore(TDGame.gems);
 		_crystalLabel.SetScore(TDGame.crystals);
-		_gemLabel.x = 0f - leftX/2f - marginW/2;
+		_gemLabel.x = 0f - pairWidth/2f - marginW/2;
         _gemLabel.y = Futile.screen.halfHeight - 8;
 		_crystalLabel.x = _gemLabel.x + _gemLabel.width + marginW/2;
 		_crystalLabel.y = _gemLabel.y;
@@ -388,12 +388,12 @@ public class TDShopPage : TDPage
 		// Places the small icons so the selected one lands at x 0, with a one-slot gap around it
 		// where the large icon shows.
 		float leftTinyX = _selectIndex * (-spanW) - (spanW/2);
-		for(int n1 = 0; n1 < _tinyitems.Count; n1++) {
-			FSprite fs = _tinyitems[n1];
-			fs.y = _icon.y;
-			fs.x = leftTinyX + (n1 * spanW) + (n1 > _selectIndex ? spanW : 0);
-			fs.scale = 1f;
-			fs.isVisible = n1 == _selectIndex ? false : true;
+		for(int itemIndex = 0; itemIndex < _tinyitems.Count; itemIndex++) {
+			FSprite tinyItem = _tinyitems[itemIndex];
+			tinyItem.y = _icon.y;
+			tinyItem.x = leftTinyX + (itemIndex * spanW) + (itemIndex > _selectIndex ? spanW : 0);
+			tinyItem.scale = 1f;
+			tinyItem.isVisible = itemIndex == _selectIndex ? false : true;
 		}
 		_pageNum.SetPosition(0, _unlockButton.y - (_unlockButton.anchorY * _unlockButton.height) - 16);
 
@@ -409,8 +409,8 @@ public class TDShopPage : TDPage
 		float marginW = 10f;
 		_gemLabel.SetScore(TDGame.gems);
 		_crystalLabel.SetScore(TDGame.crystals);
-		float leftX = _gemLabel.width + _crystalLabel.width + marginW;
-		_gemLabel.x = 0f - leftX/2f - marginW/2;
+		float pairWidth = _gemLabel.width + _crystalLabel.width + marginW;
+		_gemLabel.x = 0f - pairWidth/2f - marginW/2;
         _gemLabel.y = Futile.screen.halfHeight - 8;
 		_crystalLabel.x = _gemLabel.x + _gemLabel.width + marginW/2;
 		_crystalLabel.y = _gemLabel.y;
