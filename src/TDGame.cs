@@ -138,12 +138,12 @@ public class TDGame : MonoBehaviour
     /// </summary>
     public int ScoreAtLevel(int level)
     {
-        int ret = 0;
+        int score = 0;
         for (int i = 1; i < level; i++)
         {
-            ret += (int)Math.Ceiling(_totalMobCountRate * i);
+            score += (int)Math.Ceiling(_totalMobCountRate * i);
         }
-        return ret;
+        return score;
     }
 
     /// <summary>
@@ -152,14 +152,14 @@ public class TDGame : MonoBehaviour
     /// </summary>
     public static void AddXPForHero(int heroId, int xp)
     {
-        string hero = "hero" + heroId + "xp";
-        if (PlayerPrefs.HasKey(hero))
+        string xpKey = "hero" + heroId + "xp";
+        if (PlayerPrefs.HasKey(xpKey))
         {
-            PlayerPrefs.SetInt(hero, PlayerPrefs.GetInt(hero) + xp);
+            PlayerPrefs.SetInt(xpKey, PlayerPrefs.GetInt(xpKey) + xp);
         }
         else
         {
-            PlayerPrefs.SetInt(hero, xp);
+            PlayerPrefs.SetInt(xpKey, xp);
         }
     }
 
@@ -169,16 +169,16 @@ public class TDGame : MonoBehaviour
     /// </summary>
     public static void UpgradeHeroToLevel(int heroId, int lvl)
     {
-        string hero = "hero" + heroId + "xp";
-        PlayerPrefs.SetInt(hero, TDCharacter.xpLevels[lvl - 1]);
+        string xpKey = "hero" + heroId + "xp";
+        PlayerPrefs.SetInt(xpKey, TDCharacter.xpLevels[lvl - 1]);
     }
 
     public static int XPForHero(int heroId)
     {
-        string hero = "hero" + heroId + "xp";
-        if (PlayerPrefs.HasKey(hero))
+        string xpKey = "hero" + heroId + "xp";
+        if (PlayerPrefs.HasKey(xpKey))
         {
-            return PlayerPrefs.GetInt(hero);
+            return PlayerPrefs.GetInt(xpKey);
         }
         return 0;
     }
@@ -259,7 +259,7 @@ public class TDGame : MonoBehaviour
         xpDif = xp - xpStart;
         // Fraction 0..1 through the current level band, using the same bands as
         // GemsToBuyNextLevel. It returns 0 at max level.
-        return (float)xpDif / (float)(xpEnd - xpStart);
+        return (float)xpDif / (xpEnd - xpStart);
     }
 
 
@@ -330,9 +330,9 @@ public class TDGame : MonoBehaviour
         return 0;
     }
 
-    public static void SetBoostsLeft(string element, int newLvl)
+    public static void SetBoostsLeft(string element, int boostsLeft)
     {
-        PlayerPrefs.SetInt(element, newLvl);
+        PlayerPrefs.SetInt(element, boostsLeft);
         PlayerPrefs.Save();
     }
 
@@ -479,29 +479,29 @@ public class TDGame : MonoBehaviour
         if (PlayerPrefs.HasKey("progress"))
         {
             string prog = PlayerPrefs.GetString("progress");
-            string[] arr = prog.Split(':');
-            if (arr.Length == 5)
+            string[] fields = prog.Split(':');
+            if (fields.Length == 5)
             {
-                string n1 = arr[0];
-                string n2 = arr[1];
-                string n3 = arr[2];
-                string n4 = arr[3];
-                string n5 = arr[4];
+                string roomField = fields[0];
+                string partyField = fields[1];
+                string runGemsField = fields[2];
+                string mobsField = fields[3];
+                string retryField = fields[4];
 
-                // n5 is not checked for length, so an empty retry field makes int.Parse throw.
-                if (n1.Length > 0 && n2.Length > 0 && n3.Length > 0 && n4.Length > 0)
+                // The retry field is not checked for length, so an empty one makes int.Parse throw.
+                if (roomField.Length > 0 && partyField.Length > 0 && runGemsField.Length > 0 && mobsField.Length > 0)
                 {
-                    roomLevel = int.Parse(n1);
-                    string[] party2 = n2.Split(',');
+                    roomLevel = int.Parse(roomField);
+                    string[] partyIds = partyField.Split(',');
                     party.Clear();
-                    for (int i = 0; i < party2.Length; i++)
+                    for (int i = 0; i < partyIds.Length; i++)
                     {
-                        party.Add(int.Parse(party2[i]));
+                        party.Add(int.Parse(partyIds[i]));
                     }
-                    runGems = int.Parse(n3);
+                    runGems = int.Parse(runGemsField);
                     // Assigned through the property so the mob check value is regenerated.
-                    mobs = int.Parse(n4);
-                    runRetrys = int.Parse(n5);
+                    mobs = int.Parse(mobsField);
+                    runRetrys = int.Parse(retryField);
 
                     // includes level & party
                     GoToPage(TDPageType.ResultPage, args);
@@ -700,10 +700,10 @@ public class TDGame : MonoBehaviour
 
             if (scores != null && scores.Length > 0)
             {
-                string[] arr = scores.Split(',');
-                for (int i = 0; i < arr.Length; i++)
+                string[] scoreFields = scores.Split(',');
+                for (int i = 0; i < scoreFields.Length; i++)
                 {
-                    heroScores[i] = int.Parse(arr[i]);
+                    heroScores[i] = int.Parse(scoreFields[i]);
                 }
             }
         }
