@@ -65,10 +65,10 @@ public class TDGemLabel : FContainer {
 				digit.isVisible = true;
 				// Takes the leading digit: 345 with place 100 gives 3, then the remainder becomes
 				// 45.
-				int num = (newScore - (newScore % place)) / place;
+				int leadingDigit = (newScore - (newScore % place)) / place;
 				
-				if(num >= 0 && num < 10) {
-					digit.element = Futile.atlasManager.GetElementWithName(_prefix + "s_" + num + "");
+				if(leadingDigit >= 0 && leadingDigit < 10) {
+					digit.element = Futile.atlasManager.GetElementWithName(_prefix + "s_" + leadingDigit + "");
 				}
 				
 				newScore %= place; // remainder

@@ -9,7 +9,7 @@ public class TDPartyLabel : FContainer {
 
     private float _width;
 
-    private int _pCount = -1;
+    private int _partyCount = -1;
 
     public TDPartyLabel(int count) {
         _icon = new FSprite("party_icon");
@@ -29,56 +29,56 @@ public class TDPartyLabel : FContainer {
         SetCount(count);
     }
 
-    public int GetCount() { return _pCount; }
+    public int GetCount() { return _partyCount; }
 
     public void SetCount(int partyCount) {
         // A party is never shown as smaller than one.
         if (partyCount < 1) partyCount = 1;
 
-        // Skips the atlas lookups when the count is unchanged; _pCount starts at -1 so the first
+        // Skips the atlas lookups when the count is unchanged; _partyCount starts at -1 so the first
         // call always draws.
-        if (partyCount == _pCount) return;
-        _pCount = partyCount;
+        if (partyCount == _partyCount) return;
+        _partyCount = partyCount;
         // Get the max size of the score we can show
         int unlockedChars = TDGame.unlockedCharList.Count;
         // Packs party and unlocked count into one number, e.g. 3 of 12 gives 3*1000+12 = 3012,
         // whose second digit is a zero overwritten by the slash.
-        int num = partyCount * (unlockedChars > 9 ? 1000 : 100) + unlockedChars;
+        int packedCount = partyCount * (unlockedChars > 9 ? 1000 : 100) + unlockedChars;
 
         // Index of the digit replaced by the slash: right after one or two party digits.
-        int sIdx = partyCount > 9 ? 2 : 1;
+        int slashIndex = partyCount > 9 ? 2 : 1;
 
         int div = 10;
-        // div climbs to the first power of ten above num, capped near 10^5, so only five digits
+        // div climbs to the first power of ten above packedCount, capped near 10^5, so only five digits
         // show; 3012 stops at 10000, then becomes 1000.
-        for (; div <= num && div <= Mathf.Pow(10, 5); div *= 10) { }
+        for (; div <= packedCount && div <= Mathf.Pow(10, _maxDigits); div *= 10) { }
         div /= 10;
 
         // Dynamically position the stuff
         _width = _icon.width + _icon.width / 8;
         // A full party switches the icon and digits to the "full" sprite set.
-        string pf = partyCount == unlockedChars ? "full" : ""; // Party Suffix
+        string fullSuffix = partyCount == unlockedChars ? "full" : ""; // Party Suffix
 
-        _icon.element = Futile.atlasManager.GetElementWithName("party" + pf + "_icon");
+        _icon.element = Futile.atlasManager.GetElementWithName("party" + fullSuffix + "_icon");
 
         for (int v = 0; v < _digits.Length; v++) {
-            FSprite d = _digits[v];
+            FSprite digit = _digits[v];
             if (div > 0) { // All digits filled
-                d.isVisible = true;
-                int val = (num - num % div) / div;
-                if (v == sIdx) {
-                    d.element = Futile.atlasManager.GetElementWithName("party" + pf + "_slash");
+                digit.isVisible = true;
+                int digitValue = (packedCount - packedCount % div) / div;
+                if (v == slashIndex) {
+                    digit.element = Futile.atlasManager.GetElementWithName("party" + fullSuffix + "_slash");
                 } else {
-                    d.element = Futile.atlasManager.GetElementWithName("party" + pf + "_" + val + "");
+                    digit.element = Futile.atlasManager.GetElementWithName("party" + fullSuffix + "_" + digitValue + "");
                 }
-                num %= div;
+                packedCount %= div;
                 div /= 10;
-                d.x = _width;
+                digit.x = _width;
                 // Each digit sits after the previous one by its own sprite width, so the width
                 // grows with varying glyph sizes.
-                _width += d.element.sourceSize.x;
+                _width += digit.element.sourceSize.x;
             } else {
-                d.isVisible = false;
+                digit.isVisible = false;
             }
         }
     }

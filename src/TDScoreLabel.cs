@@ -47,20 +47,20 @@ public class TDScoreLabel : FContainer {
         _width = _skull.width + _skull.width / 8;
 
         for (int v = 0; v < _digits.Length; v++) {
-            FSprite d = _digits[v];
+            FSprite digit = _digits[v];
             // When div reaches zero, remaining sprites are hidden; a score of 0 shows one
             // "score_0".
             if (div > 0) { // All digits filled
-                d.isVisible = true;
+                digit.isVisible = true;
                 // Leading digit, e.g. (4521-521)/1000 = 4.
-                int val = (newScore - newScore % div) / div;
-                d.element = Futile.atlasManager.GetElementWithName("score_" + val + "");
+                int leadingDigit = (newScore - newScore % div) / div;
+                digit.element = Futile.atlasManager.GetElementWithName("score_" + leadingDigit + "");
                 newScore %= div;
                 div /= 10;
-                d.x = _width;
-                _width += d.element.sourceSize.x ;
+                digit.x = _width;
+                _width += digit.element.sourceSize.x ;
             } else {
-                d.isVisible = false;
+                digit.isVisible = false;
             }
         }
     }
