@@ -83,16 +83,16 @@ public class TDPartySelectPage : TDPage
 		_bg = new FSprite("bg_gradient");
 		AddChild(_bg);
 		
-		var sw = (int)((Futile.screen.width > Futile.screen.height) ? Futile.screen.width : Futile.screen.height);
+		var longerScreenSide = (int)((Futile.screen.width > Futile.screen.height) ? Futile.screen.width : Futile.screen.height);
 		
 
-		var tmp = new FSprite("firewall_1");
-		flameWidth = (int)tmp.width;
+		var flameSprite = new FSprite("firewall_1");
+		flameWidth = (int)flameSprite.width;
 		// The flame strip is sized from the longer screen side so it still spans the width after a
 		// rotation. For example, a side of 1136 and a flame width of 128 gives ceil(8.875) = 9
 		// tiles.
-		var n = (int) Math.Ceiling((float)sw / flameWidth);
-		for(var i = 0 ; i < n ; i++) {
+		var flameCount = (int) Math.Ceiling((float)longerScreenSide / flameWidth);
+		for(var i = 0 ; i < flameCount ; i++) {
 			var currFlame = new TDAnim("firewall_", 0.1f);
 			currFlame.loop = true;
 			currFlame.SetAnchor (0, 0);
@@ -117,30 +117,30 @@ public class TDPartySelectPage : TDPage
 		_statues = new List<FSprite>();
 		
 		for(int i = 0 ; i < TDGame.heroUnlockedAtStage.Count ; i++) {
-			var tmp2 = new TDCharacter(TDCharacterType.Hero, TDGame.heroUnlockedAtStage[i-2]);
-			tmp2.scale = 2;
-			tmp2.facing = TDCharacterDir.Down;
-			tmp2.Animate();
-			_heroes.Add (tmp2);
+			var hero = new TDCharacter(TDCharacterType.Hero, TDGame.heroUnlockedAtStage[i-2]);
+			hero.scale = 2;
+			hero.facing = TDCharacterDir.Down;
+			hero.Animate();
+			_heroes.Add (hero);
 			
-			var statue = new FSprite("hero"+ tmp2.typeId + "_bw");
+			var statue = new FSprite("hero"+ hero.typeId + "_bw");
 			statue.scale = 2;
 			_statues.Add (statue);
 			
-			FSprite tSpr = null;
-			if(TDGame.unlockedCharList.Contains (tmp2.typeId)) {
+			FSprite tinyhero = null;
+			if(TDGame.unlockedCharList.Contains (hero.typeId)) {
 				string lvlStr = string.Empty;
-				if (TDGame.LevelForHero(tmp2.typeId) > 0) {
-					lvlStr = "-" + TDGame.LevelForHero(tmp2.typeId);
+				if (TDGame.LevelForHero(hero.typeId) > 0) {
+					lvlStr = "-" + TDGame.LevelForHero(hero.typeId);
 				}
-				tSpr = new FSprite("hero"+tmp2.typeId+ lvlStr +"_d2");
+				tinyhero = new FSprite("hero"+hero.typeId+ lvlStr +"_d2");
 			} else {
-				tSpr = new FSprite("hero"+tmp2.typeId+"_bw");
-				tSpr.alpha = 0.3f;
+				tinyhero = new FSprite("hero"+hero.typeId+"_bw");
+				tinyhero.alpha = 0.3f;
 			}
 			
-			_tinyheroes.Add (tSpr);
-			AddChild (tSpr);
+			_tinyheroes.Add (tinyhero);
+			AddChild (tinyhero);
 		}
 
 		_buyStarButton = new TDButton("button_buystar");
@@ -149,12 +149,12 @@ public class TDPartySelectPage : TDPage
 		AddChild(_buyStarButton);
 		// Endless ping-pong pulse on the buy-star button. It is completed in
 		// HandleRemovedFromStage so it does not keep tweening a removed button.
-		var ts1 = new Tween(_buyStarButton, 0.5f, new TweenConfig().floatProp ("scale", 1.1f, false));
+		var scaleUp = new Tween(_buyStarButton, 0.5f, new TweenConfig().floatProp ("scale", 1.1f, false));
 
-		var ts2 = new Tween(_buyStarButton, 0.5f, new TweenConfig().floatProp ("scale", 1.0f, false));
+		var scaleDown = new Tween(_buyStarButton, 0.5f, new TweenConfig().floatProp ("scale", 1.0f, false));
 		chainBtn = new TweenChain();
 		chainBtn.setIterations(-1, LoopType.PingPong);
-		chainBtn.append(ts1).append(ts2);
+		chainBtn.append(scaleUp).append(scaleDown);
 		chainBtn.play();
 		
 
@@ -183,7 +183,7 @@ public class TDPartySelectPage : TDPage
 				// Controller focus starts on the play button.
 				_btnSelIdx = _buttons.IndexOf(_playButton);
 			
-		_backButton.SignalRelease += HandlBackButton;
+		_backButton.SignalRelease += HandleBackButton;
 		AddChild(_playButton);
 		_playButton.SignalRelease += HandlePlayButton;
 
@@ -224,40 +224,40 @@ public class TDPartySelectPage : TDPage
 		_boostParty.SignalRelease += HandleBoostButton;
 		// Boost charges are looked up by the button's sprite element name. boostsActive counts
 		// boosts with charges left, and HandleBoostButton uses it to cap active boosts at 3.
-		int bx = TDGame.GetBoostsLeft(_boostParty.sprite.element.name);
-		if(bx>0)
+		int boostsLeft = TDGame.GetBoostsLeft(_boostParty.sprite.element.name);
+		if(boostsLeft>0)
 			boostsActive++;
-		_boostPartyFrame = new FSprite ("boostfill_" + bx + "");
+		_boostPartyFrame = new FSprite ("boostfill_" + boostsLeft + "");
 		if(TDGame.BestHeroScore() >= 150) {
 		}
 		
 		_boostVital = new TDButton ("boost_vitality");
 		_boostVital.SignalRelease += HandleBoostButton;
-		bx = TDGame.GetBoostsLeft(_boostVital.sprite.element.name);
-		if(bx>0)
+		boostsLeft = TDGame.GetBoostsLeft(_boostVital.sprite.element.name);
+		if(boostsLeft>0)
 			boostsActive++;
-		_boostVitalFrame = new FSprite ("boostfill_" + bx + "");
+		_boostVitalFrame = new FSprite ("boostfill_" + boostsLeft + "");
 			
 		_boostSwift = new TDButton ("boost_swiftness");
 		_boostSwift.SignalRelease += HandleBoostButton;
-		bx = TDGame.GetBoostsLeft(_boostSwift.sprite.element.name);
-		if(bx>0)
+		boostsLeft = TDGame.GetBoostsLeft(_boostSwift.sprite.element.name);
+		if(boostsLeft>0)
 			boostsActive++;
-		_boostSwiftFrame = new FSprite ("boostfill_" + bx + "");
+		_boostSwiftFrame = new FSprite ("boostfill_" + boostsLeft + "");
 		
 		_boostShield = new TDButton ("boost_shield");
 		_boostShield.SignalRelease += HandleBoostButton;
-		bx = TDGame.GetBoostsLeft(_boostShield.sprite.element.name);
-		if(bx>0)
+		boostsLeft = TDGame.GetBoostsLeft(_boostShield.sprite.element.name);
+		if(boostsLeft>0)
 			boostsActive++;
-		_boostShieldFrame = new FSprite ("boostfill_" + bx + "");
+		_boostShieldFrame = new FSprite ("boostfill_" + boostsLeft + "");
             
         _boostAttack = new TDButton ("boost_attack");
         _boostAttack.SignalRelease += HandleBoostButton;
-        bx = TDGame.GetBoostsLeft(_boostAttack.sprite.element.name);
-        if(bx>0)
+        boostsLeft = TDGame.GetBoostsLeft(_boostAttack.sprite.element.name);
+        if(boostsLeft>0)
             boostsActive++;
-        _boostAttackFrame = new FSprite ("boostfill_" + bx + "");
+        _boostAttackFrame = new FSprite ("boostfill_" + boostsLeft + "");
 		 
 
 		 _pageNum = new FLabel("TDGameFont", string.Empty);
@@ -381,10 +381,10 @@ public class TDPartySelectPage : TDPage
 			} else if (button == _boostVital) {
 				boostText = "Vitality Buff: Increases the health of all your party members by 25%.";
 			} 
-			var d = new TDDialog (boostText + "\n\nEnable this buff for 1 game for " + cost + " gems?", "Cancel,Buy");
-			d.data = button;
-			d.SignalSelection += BuyBoost;
-			TDDialogQueue.addDialog(d);
+			var boostDialog = new TDDialog (boostText + "\n\nEnable this buff for 1 game for " + cost + " gems?", "Cancel,Buy");
+			boostDialog.data = button;
+			boostDialog.SignalSelection += BuyBoost;
+			TDDialogQueue.addDialog(boostDialog);
 		} 
 	}
 
@@ -591,10 +591,10 @@ public class TDPartySelectPage : TDPage
 		
 		_unlockCost.y = _heroName.y - 14;
 		_unlockCost.x = -_unlockCost.width/2;
-		var uClen =  TDGame.unlockedCharList.Count; 
+		var unlockedCount =  TDGame.unlockedCharList.Count; 
 		// The unlock price grows with the square of the unlocked count: n*n*125 - 1500. For
 		// example, 4 heroes give 2000 - 1500 = 500, and 6 heroes give 4500 - 1500 = 3000.
-		_unlockCost.SetScore((int)((uClen * uClen) * 0.25f * 500) - 1500);
+		_unlockCost.SetScore((int)((unlockedCount * unlockedCount) * 0.25f * 500) - 1500);
 		
 		var margin = 10;
 		var goldWidth = _gemLabel.width + _crystalLabel.width + margin;
@@ -627,9 +627,9 @@ public class TDPartySelectPage : TDPage
 		_pageNum.SetPosition(0, -Futile.screen.halfHeight + 8);
 		_pageNum.text = (_selectIndex+1) + " of " + _heroes.Count;
 		
-		var lvl = TDGame.stageNames[Math.Abs(_selectIndex-3) % TDGame.stageNames.Length];
-		var cycle_ = (Math.Abs(_selectIndex-3) /  TDGame.stageNames.Length) + 1;
-		var unlockLvl = lvl + " " + cycle_;
+		var stageName = TDGame.stageNames[Math.Abs(_selectIndex-3) % TDGame.stageNames.Length];
+		var cycle = (Math.Abs(_selectIndex-3) /  TDGame.stageNames.Length) + 1;
+		var unlockLvl = stageName + " " + cycle;
 		_unlockLvlLbl.text = unlockLvl;
 		_unlockLvlLbl.y = _unlockButton.y + 6;
 		_unlockLvlLbl.isVisible = !heroUnlocked;
@@ -916,7 +916,7 @@ public class TDPartySelectPage : TDPage
 			if(_btnSelIdx == _buttons.IndexOf(_playButton)) {
 				HandlePlayButton(_playButton);
 			} else if(_btnSelIdx == _buttons.IndexOf(_backButton)) {
-				HandlBackButton(_backButton);
+				HandleBackButton(_backButton);
 			} else if(_btnSelIdx == _buttons.IndexOf(_prevButton)) {
 				HandlePrevButton(_prevButton);
 			} else if(_btnSelIdx == _buttons.IndexOf(_nextButton)) {
@@ -929,7 +929,7 @@ public class TDPartySelectPage : TDPage
 				HandleInfoButton(_infoButton);
 			}
 		} else if(NBUtils.backSelected(false)) {
-			HandlBackButton(_backButton);
+			HandleBackButton(_backButton);
 		}
 		if(Input.anyKey) {
 				if(TDDialogQueue.currentDialog() != null)
@@ -956,7 +956,7 @@ public class TDPartySelectPage : TDPage
 		this.DoLayout();
 	}
 
-	private void HandlBackButton (TDButton button)
+	private void HandleBackButton (TDButton button)
 	{
 		var pageArgs = new Dictionary<string, object>();
 		TDGame.instance.GoToPage(TDPageType.MainMenu, pageArgs);
@@ -1005,9 +1005,9 @@ public class TDPartySelectPage : TDPage
 				// The small indicator switches to the "-level" sprite variant, matching the naming
 				// used in Start.
 				var tinyhero = _tinyheroes[heroIdx];
-				var beefy = "-" + (level + 1);
-				var elDasgreato = "hero"+hero.typeId + (beefy) +"_d2";
-				tinyhero.element = Futile.atlasManager.GetElementWithName(elDasgreato);
+				var levelSuffix = "-" + (level + 1);
+				var elementName = "hero"+hero.typeId + (levelSuffix) +"_d2";
+				tinyhero.element = Futile.atlasManager.GetElementWithName(elementName);
 
 				DoLayout();
 				// Progress is saved right after gems are spent and the level is raised, so both
@@ -1021,8 +1021,7 @@ public class TDPartySelectPage : TDPage
 	
 	private void HandleUnlockButton (TDButton button)
 	{
-		var idx = _selectIndex;
-		TDGame.Log("Unlock Button Tapped: " + idx);
+		TDGame.Log("Unlock Button Tapped: " + _selectIndex);
 		var heroType = _heroes[_selectIndex].typeId;
 		// The pronoun is chosen by hero type id.
 		var pronoun = (heroType == 2 || heroType == 8 || heroType == 11 || heroType == 14) ? "her" : "him";
