@@ -92,7 +92,7 @@ public class TDResultPage : TDPage {
 	private TDScoreLabel _scoreLbl;
 	private TDGemLabel _gemLbl;
 	private TDPartyLabel _partyLbl;
-	private TDCrystalLabel _pearlLbl;
+	private TDCrystalLabel _crystalLbl;
 	
 	private TDButton _shareButton;
 	
@@ -116,16 +116,16 @@ public class TDResultPage : TDPage {
 	{
 		// Guild mode never writes the "progress" key, so an earlier saved run is left as it was.
 		if (guildMode) { return; }
-		string pstring = "";
+		string partyString = "";
 		for (int i = 0; i < TDGame.PartySize(); i++) {
 			// Slots holding 0 or less are left out, so the saved party list has no gaps.
 			if (TDGame.party[i] > 0) {
-				pstring += (pstring.Length > 0 ? "," : "") + TDGame.party[i];
+				partyString += (partyString.Length > 0 ? "," : "") + TDGame.party[i];
 			}
 		}
 		// Saved as roomLevel:party:runGems:mobs:runRetrys, with party ids joined by commas; for
 		// example room 4, party 2 and 5, 120 gems, 300 mobs and 1 retry give "4:2,5:120:300:1".
-		string progString = string.Concat(TDGame.roomLevel,":",pstring,":",TDGame.runGems,":",TDGame.mobs,":",TDGame.runRetrys);
+		string progString = string.Concat(TDGame.roomLevel,":",partyString,":",TDGame.runGems,":",TDGame.mobs,":",TDGame.runRetrys);
 		TDGame.Log("Saving game progress: "+ progString);
 		PlayerPrefs.SetString("progress", progString);
 	}
@@ -156,11 +156,11 @@ public class TDResultPage : TDPage {
 		_heroes = new List<TDCharacter>();
 		for (int i=0; i < TDGame.PartySize(); i++) {
 			if (TDGame.party[i] > 0) {
-				TDCharacter c = new TDCharacter(TDCharacterType.Hero, TDGame.party[i]);
-				_heroes.Add(c);
-				AddChild(c);
-				c.facing = TDCharacterDir.Right;
-				c.Animate();
+				TDCharacter hero = new TDCharacter(TDCharacterType.Hero, TDGame.party[i]);
+				_heroes.Add(hero);
+				AddChild(hero);
+				hero.facing = TDCharacterDir.Right;
+				hero.Animate();
 			}
 		}
 		
@@ -203,17 +203,17 @@ public class TDResultPage : TDPage {
 		//outlined stuff
 		_scoreLbl = new TDScoreLabel(TDGame.mobs);
 		AddChild(_scoreLbl);
-		TDEventClient ec = (TDEventClient)Futile.instance.gameObject.GetComponent(typeof(TDEventClient));
-		// The event client is added if missing, so ec is not null when the guild high score is
-		// read.
-		if (ec == null) { Futile.instance.gameObject.AddComponent("TDEventClient"); ec = (TDEventClient)Futile.instance.gameObject.GetComponent(typeof(TDEventClient)); }
-		_scoreBestLbl = new FLabel("TDGameFont", "top "+(guildMode ? ec.eventHighScore : TDGame.BestHeroScore()));
+		TDEventClient eventClient = (TDEventClient)Futile.instance.gameObject.GetComponent(typeof(TDEventClient));
+		// The event client is added if missing, so eventClient is not null when the guild high
+		// score is read.
+		if (eventClient == null) { Futile.instance.gameObject.AddComponent("TDEventClient"); eventClient = (TDEventClient)Futile.instance.gameObject.GetComponent(typeof(TDEventClient)); }
+		_scoreBestLbl = new FLabel("TDGameFont", "top "+(guildMode ? eventClient.eventHighScore : TDGame.BestHeroScore()));
 		AddChild(_scoreBestLbl);
 		
 		_gemLbl = new TDGemLabel(TDGame.runGems);
 		AddChild(_gemLbl);
-		_pearlLbl = new TDCrystalLabel(TDGame.crystals);
-		AddChild(_pearlLbl);
+		_crystalLbl = new TDCrystalLabel(TDGame.crystals);
+		AddChild(_crystalLbl);
 		_gemBestLbl = new FLabel("TDGameFont", "top "+TDGame.bestRunGems);
 		AddChild(_gemBestLbl);
 		_gemBestLbl.alpha = _scoreBestLbl.alpha = 0.5f;
@@ -239,13 +239,13 @@ public class TDResultPage : TDPage {
 			FSprite stageDot = new FSprite(dotStr);
 			if (i == curStage) {
 				curDot = stageDot;
-				Tween s1 = new Tween(stageDot, 0.5f, new TweenConfig().floatProp("scale", 1.25f));
-				Tween s2 = new Tween(stageDot, 0.5f, new TweenConfig().floatProp("scale", 1f));
+				Tween scaleUp = new Tween(stageDot, 0.5f, new TweenConfig().floatProp("scale", 1.25f));
+				Tween scaleDown = new Tween(stageDot, 0.5f, new TweenConfig().floatProp("scale", 1f));
 				chainBadge = new TweenChain();
 				// -1 iterations with PingPong pulses the badge forever, from 1 to 1.25 scale and
 				// back.
 				chainBadge.setIterations(-1, LoopType.PingPong);
-				chainBadge.append(s1).append(s2);
+				chainBadge.append(scaleUp).append(scaleDown);
 				chainBadge.play();
 			}
 			_stageDots.Add(stageDot);
@@ -257,30 +257,30 @@ public class TDResultPage : TDPage {
 			int unlockId = TDGame.heroUnlockedAtStage[TDGame.roomLevel];
 			statue = new FSprite("hero"+unlockId+"_d2");
 			AddChild(statue);
-			Tween s1 = new Tween(statue, 0.5f, new TweenConfig().floatProp("scale", 1.25f));
-			Tween s2 = new Tween(statue, 0.5f, new TweenConfig().floatProp("scale", 1f));
+			Tween scaleUp = new Tween(statue, 0.5f, new TweenConfig().floatProp("scale", 1.25f));
+			Tween scaleDown = new Tween(statue, 0.5f, new TweenConfig().floatProp("scale", 1f));
 			
 			chainChar = new TweenChain();
 			chainChar.setIterations(-1, LoopType.PingPong);
-			chainChar.append(s1).append(s2);
+			chainChar.append(scaleUp).append(scaleDown);
 			chainChar.play();
 		}
 		
 		_roomLbl = new FContainer();
-		FSprite l1 = new FSprite("stagename_"+(guildMode ? "arena": ""+(TDGame.StageNumber()+1)));
-		FSprite l2 = new FSprite("stage_"+TDGame.PrestiegeNumber()+"");
-		_roomLbl.AddChild(l1);
-		_roomLbl.AddChild(l2);
+		FSprite nameSprite = new FSprite("stagename_"+(guildMode ? "arena": ""+(TDGame.StageNumber()+1)));
+		FSprite numberSprite = new FSprite("stage_"+TDGame.PrestiegeNumber()+"");
+		_roomLbl.AddChild(nameSprite);
+		_roomLbl.AddChild(numberSprite);
 		// The stage name is shifted left by the number's width, and the number is placed past the
 		// name's right half so the pair reads as one label.
-		l1.x -= l2.width;
-		l2.x = l1.x+l1.width/2f+l2.width;
+		nameSprite.x -= numberSprite.width;
+		numberSprite.x = nameSprite.x+nameSprite.width/2f+numberSprite.width;
 		AddChild(_roomLbl);
 		
 		_shareButton = new TDButton("button_sharevideo");
 		_shareButton.anchorX = 0f;
 		_shareButton.anchorY = 1f;
-		_shareButton.y = _pearlLbl.y - _pearlLbl.height;
+		_shareButton.y = _crystalLbl.y - _crystalLbl.height;
 		_shareButton.SignalRelease += new System.Action<TDButton>(HandleShareButton);
 		// The share button is always made and laid out, but only added and put in the button list
 		// when recording is on and the game ended.
@@ -300,13 +300,13 @@ public class TDResultPage : TDPage {
 		_boostsTitle = new FLabel("TDGameFont", "Select Buffs");
 		AddChild(_boostsTitle);
 		
-		int bleft = 0;
+		int boostsLeft = 0;
 		
 		_boostParty = new TDButton("boost_party");
 		_boostParty.SignalRelease += HandleBoostButton;
-		bleft = TDGame.GetBoostsLeft(_boostParty.sprite.element.name);
-		if (bleft > 0) { boostsActive++; }
-		_boostPartyFrame = new FSprite("boostfill_"+bleft+"");
+		boostsLeft = TDGame.GetBoostsLeft(_boostParty.sprite.element.name);
+		if (boostsLeft > 0) { boostsActive++; }
+		_boostPartyFrame = new FSprite("boostfill_"+boostsLeft+"");
 		// The party boost is shown only outside guild mode and when the current room is more than
 		// one level below the level the best score reaches; otherwise it is never added, and its
 		// container stays null.
@@ -315,7 +315,7 @@ public class TDResultPage : TDPage {
 			AddChild(_boostPartyFrame);
 			_buttons.Add(_boostParty);
 			// Only boosts with no uses left go in this list; boosts still active stay out of it.
-			if (bleft == 0) { _boostButtons.Add(_boostParty); }
+			if (boostsLeft == 0) { _boostButtons.Add(_boostParty); }
 		}
 
 		
@@ -323,40 +323,40 @@ public class TDResultPage : TDPage {
 		_buttons.Add(_boostVital);
 		AddChild(_boostVital);
 		_boostVital.SignalRelease += HandleBoostButton;
-		bleft = TDGame.GetBoostsLeft(_boostVital.sprite.element.name);
-		if (bleft > 0) { boostsActive++; }
-		if (bleft == 0) { _boostButtons.Add(_boostVital); }
-		_boostVitalFrame = new FSprite("boostfill_"+bleft+"");
+		boostsLeft = TDGame.GetBoostsLeft(_boostVital.sprite.element.name);
+		if (boostsLeft > 0) { boostsActive++; }
+		if (boostsLeft == 0) { _boostButtons.Add(_boostVital); }
+		_boostVitalFrame = new FSprite("boostfill_"+boostsLeft+"");
 		AddChild(_boostVitalFrame);
 		
 		_boostSwift = new TDButton("boost_swiftness");
 		_buttons.Add(_boostSwift);
 		AddChild(_boostSwift);
 		_boostSwift.SignalRelease += HandleBoostButton;
-		bleft = TDGame.GetBoostsLeft(_boostSwift.sprite.element.name);
-		if (bleft > 0) { boostsActive++; }
-		if (bleft == 0) { _boostButtons.Add(_boostSwift); }
-		_boostSwiftFrame = new FSprite("boostfill_"+bleft+"");
+		boostsLeft = TDGame.GetBoostsLeft(_boostSwift.sprite.element.name);
+		if (boostsLeft > 0) { boostsActive++; }
+		if (boostsLeft == 0) { _boostButtons.Add(_boostSwift); }
+		_boostSwiftFrame = new FSprite("boostfill_"+boostsLeft+"");
 		AddChild(_boostSwiftFrame);
 		
 		_boostShield = new TDButton("boost_shield");
 		_buttons.Add(_boostShield);
 		AddChild(_boostShield);
 		_boostShield.SignalRelease += HandleBoostButton;
-		bleft = TDGame.GetBoostsLeft(_boostShield.sprite.element.name);
-		if (bleft > 0) { boostsActive++; }
-		if (bleft == 0) { _boostButtons.Add(_boostShield); }
-		_boostShieldFrame = new FSprite("boostfill_"+bleft+"");
+		boostsLeft = TDGame.GetBoostsLeft(_boostShield.sprite.element.name);
+		if (boostsLeft > 0) { boostsActive++; }
+		if (boostsLeft == 0) { _boostButtons.Add(_boostShield); }
+		_boostShieldFrame = new FSprite("boostfill_"+boostsLeft+"");
 		AddChild(_boostShieldFrame);
 		
 		_boostAttack = new TDButton("boost_attack");
 		_buttons.Add(_boostAttack);
 		AddChild(_boostAttack);
 		_boostAttack.SignalRelease += HandleBoostButton;
-		bleft = TDGame.GetBoostsLeft(_boostAttack.sprite.element.name);
-		if (bleft > 0) { boostsActive++; }
-		if (bleft == 0) { _boostButtons.Add(_boostAttack); }
-		_boostAttackFrame = new FSprite("boostfill_"+bleft+"");
+		boostsLeft = TDGame.GetBoostsLeft(_boostAttack.sprite.element.name);
+		if (boostsLeft > 0) { boostsActive++; }
+		if (boostsLeft == 0) { _boostButtons.Add(_boostAttack); }
+		_boostAttackFrame = new FSprite("boostfill_"+boostsLeft+"");
 		AddChild(_boostAttackFrame);
 		
 
@@ -419,7 +419,7 @@ public class TDResultPage : TDPage {
 				boostsActive++;
 				TDGame.crystals -= CostForBoost(btn);
 				NBSoundManager.PlaySound("crystal_pickup");
-				_pearlLbl.SetScore(TDGame.crystals);
+				_crystalLbl.SetScore(TDGame.crystals);
 				// The party boost is not stored as a boost count; it acts at once by skipping the
 				// stage.
 				if (btn != _boostParty) { TDGame.SetBoostsLeft(btn.sprite.element.name, 1); }
@@ -444,11 +444,11 @@ public class TDResultPage : TDPage {
 							id = TDGame.unlockedCharList[UnityEngine.Random.Range(0, TDGame.unlockedCharList.Count)];
 						}
 						TDGame.party.Add(id);
-						TDCharacter c = new TDCharacter(TDCharacterType.Hero, id);
-						AddChild(c);
-						_heroes.Add(c);
-						c.facing = TDCharacterDir.Right;
-						c.Animate();
+						TDCharacter hero = new TDCharacter(TDCharacterType.Hero, id);
+						AddChild(hero);
+						_heroes.Add(hero);
+						hero.facing = TDCharacterDir.Right;
+						hero.Animate();
 					}
 					Dictionary<string,object> args = new Dictionary<string, object>();
 					if (guildMode) { args["guildmode"] = 1; }
@@ -527,14 +527,14 @@ public class TDResultPage : TDPage {
 		float charW = 26f;
 		// Heroes are centred as a row 26 wide each; for 3 heroes the row is 78 wide and they sit
 		// at -26, 0 and 26.
-		float charH = charW * _heroes.Count;
-		float charX = -charH/2f; 
+		float rowWidth = charW * _heroes.Count;
+		float charX = -rowWidth/2f; 
 		for (int i=0; i < _heroes.Count; i++) {
 			// The list is read in reverse, so the last hero added is on the left.
-			TDCharacter c = _heroes[_heroes.Count - 1 - i];
-			if (c != null) {
-				c.x = charX + i*charW + charW/2f;
-				c.y = partyY;
+			TDCharacter hero = _heroes[_heroes.Count - 1 - i];
+			if (hero != null) {
+				hero.x = charX + i*charW + charW/2f;
+				hero.y = partyY;
 			}
 		}
 			
@@ -549,7 +549,7 @@ public class TDResultPage : TDPage {
 		_gemLbl.x = Futile.screen.halfWidth - _gemLbl.width - _scoreLbl.height / 8f - 16f;
 		
 		_partyLbl.x = - Futile.screen.halfWidth + _scoreLbl.height / 8f + 16f;
-		_pearlLbl.x = _partyLbl.x;
+		_crystalLbl.x = _partyLbl.x;
 		
 		_scoreBestLbl.anchorX = 1f;
 		_scoreBestLbl.x = _scoreLbl.x + _scoreLbl.width;
@@ -563,17 +563,17 @@ public class TDResultPage : TDPage {
 		_gemBestLbl.y = _gemLbl.y - _gemLbl.height - 9f;
 		
 		_partyLbl.y = _scoreLbl.y - 4f;
-		_pearlLbl.y = _partyLbl.y - _partyLbl.height - 9f;
+		_crystalLbl.y = _partyLbl.y - _partyLbl.height - 9f;
 		
-		_shareButton.y = _pearlLbl.y - _pearlLbl.height;
+		_shareButton.y = _crystalLbl.y - _crystalLbl.height;
 		_shareButton.x = -Futile.screen.halfWidth + 6f;
 		
 		//stage path indicator
 		int separation = 45; //distance between dots
-		charH = separation * _stageDots.Count;
+		rowWidth = separation * _stageDots.Count;
 		// separation/2 is integer division and gives 22; for 5 dots the row is 225 wide, the first
 		// dot is at -90.5 and the last at 89.5.
-		float start_x = 0f - charH / 2f + separation/2; 
+		float start_x = 0f - rowWidth / 2f + separation/2; 
 		for (int i = 0; i < _stageDots.Count; i++) {
 			FSprite stageDot = _stageDots[i];
 			stageDot.SetPosition(start_x + i*separation, _parchment.y + (int)(_parchment.height * 0.75f));
@@ -592,10 +592,8 @@ public class TDResultPage : TDPage {
 		
 		
 		_boostsTitle.y = _mblCorner.y - 20f;
-		TDButton lastBtn = _boostSwift;
-		_boostAttack.anchorY = _boostShield.anchorY = _boostParty.anchorY = _boostVital.anchorY = lastBtn.anchorY = 1f;
-		FSprite lastFrame = _boostSwiftFrame;
-		_boostAttackFrame.anchorY = _boostShieldFrame.anchorY = _boostPartyFrame.anchorY = _boostVitalFrame.anchorY = lastFrame.anchorY = 1f;
+		_boostAttack.anchorY = _boostShield.anchorY = _boostParty.anchorY = _boostVital.anchorY = _boostSwift.anchorY = 1f;
+		_boostAttackFrame.anchorY = _boostShieldFrame.anchorY = _boostPartyFrame.anchorY = _boostVitalFrame.anchorY = _boostSwiftFrame.anchorY = 1f;
 		
 		// Frames are re-read from the current boost counts so a purchase shows at once.
 		_boostAttackFrame.element = Futile.atlasManager.GetElementWithName("boostfill_"+TDGame.GetBoostsLeft(_boostAttack.sprite.element.name)+"");
@@ -608,44 +606,44 @@ public class TDResultPage : TDPage {
 			_roomLbl.y = (_scoreBestLbl.y - _mtrCorner.y)/2f;
 			float boosty;
 			boosty = _boostsTitle.y - 6f;
-			float lastBoostW = _boostAttack.width*1f;
+			float boostSpacing = _boostAttack.width*1f;
 			// With the party boost hidden, the row shifts left by half a button width so the four
 			// visible buttons stay centred.
-			float xOffset= (_boostParty.container == null ? -lastBoostW/2f : 0);
+			float xOffset= (_boostParty.container == null ? -boostSpacing/2f : 0);
 			_boostSwift.SetPosition(0 + xOffset, boosty);
 			_boostSwiftFrame.SetPosition(_boostSwift.x, _boostSwift.y);
 			
-			_boostVital.SetPosition(-lastBoostW + xOffset, boosty);
+			_boostVital.SetPosition(-boostSpacing + xOffset, boosty);
 			_boostVitalFrame.SetPosition(_boostVital.x, _boostVital.y);
 			
-			_boostParty.SetPosition(-lastBoostW*2f + xOffset, boosty);
+			_boostParty.SetPosition(-boostSpacing*2f + xOffset, boosty);
 			_boostPartyFrame.SetPosition(_boostParty.x, _boostParty.y);
 			
-			_boostShield.SetPosition(lastBoostW + xOffset, boosty);
+			_boostShield.SetPosition(boostSpacing + xOffset, boosty);
 			_boostShieldFrame.SetPosition(_boostShield.x, _boostShield.y);
 			
-			_boostAttack.SetPosition(lastBoostW*2f + xOffset, boosty);
+			_boostAttack.SetPosition(boostSpacing*2f + xOffset, boosty);
 			_boostAttackFrame.SetPosition(_boostAttack.x, _boostAttack.y);
 		} else {
 			_roomLbl.y = Futile.screen.halfHeight - 32f;
 			float boosty;
 			boosty = _boostsTitle.y - 6f;
 			// Landscape spaces the buttons 1.5 widths apart; portrait uses 1 width.
-			float lastBoostW = _boostAttack.width*1.5f;
-			float xOffset= (_boostParty.container == null ? -lastBoostW/2f : 0);
+			float boostSpacing = _boostAttack.width*1.5f;
+			float xOffset= (_boostParty.container == null ? -boostSpacing/2f : 0);
 			_boostSwift.SetPosition(0 + xOffset, boosty);
 			_boostSwiftFrame.SetPosition(_boostSwift.x, _boostSwift.y);
 
-			_boostVital.SetPosition(-lastBoostW + xOffset, boosty);
+			_boostVital.SetPosition(-boostSpacing + xOffset, boosty);
 			_boostVitalFrame.SetPosition(_boostVital.x, _boostVital.y);
 
-			_boostParty.SetPosition(-lastBoostW*2f + xOffset, boosty);
+			_boostParty.SetPosition(-boostSpacing*2f + xOffset, boosty);
 			_boostPartyFrame.SetPosition(_boostParty.x, _boostParty.y);
 
-			_boostShield.SetPosition(lastBoostW + xOffset, boosty);
+			_boostShield.SetPosition(boostSpacing + xOffset, boosty);
 			_boostShieldFrame.SetPosition(_boostShield.x, _boostShield.y);
 
-			_boostAttack.SetPosition(lastBoostW*2f + xOffset, boosty);
+			_boostAttack.SetPosition(boostSpacing*2f + xOffset, boosty);
 			_boostAttackFrame.SetPosition(_boostAttack.x, _boostAttack.y);
 		}
 		
@@ -705,7 +703,7 @@ public class TDResultPage : TDPage {
 			TDDialog addHero = new TDDialog("Add a random hero to your party for 1 token?", "Cancel,Add Hero", false);
 			addHero.SignalSelection += HandleAddHeroDialog;
 			TDDialogQueue.addDialog(addHero);
-		} else { //not enough pearls
+		} else { //not enough tokens
 			TDDialog notEnoughDialog = new TDDialog("You do not have enough tokens, sorry!", "Continue", false);
 			notEnoughDialog.data = 0;
 			notEnoughDialog.SignalSelection += TDPurchasePage.HandleCancelToIAP;
@@ -720,14 +718,14 @@ public class TDResultPage : TDPage {
 				id = TDGame.unlockedCharList[UnityEngine.Random.Range(0, TDGame.unlockedCharList.Count)];
 			}
 			TDGame.party.Add(id);
-			TDCharacter c = new TDCharacter(TDCharacterType.Hero, id);
-			AddChild(c);
-			_heroes.Add(c);
-			c.facing = TDCharacterDir.Right;
-			c.Animate();
+			TDCharacter hero = new TDCharacter(TDCharacterType.Hero, id);
+			AddChild(hero);
+			_heroes.Add(hero);
+			hero.facing = TDCharacterDir.Right;
+			hero.Animate();
 			// One token per hero, to match the dialog text.
 			TDGame.crystals--;
-			_pearlLbl.SetScore(TDGame.crystals);
+			_crystalLbl.SetScore(TDGame.crystals);
 			_partyLbl.SetCount(TDGame.party.Count);
 			
 			NBSoundManager.PlaySound("crystal_pickup");
@@ -741,8 +739,8 @@ public class TDResultPage : TDPage {
 	void HandleUpdate() {
 		// Labels and hero animations update every other frame.
 		if (_animFrame % 2 == 0) {
-			_pearlLbl.SetScore(TDGame.crystals);
-			_pearlLbl.x = _partyLbl.x; 
+			_crystalLbl.SetScore(TDGame.crystals);
+			_crystalLbl.x = _partyLbl.x; 
 			for (int i=0; i < _heroes.Count; i++) {
 				_heroes[i].Animate();
 			}
