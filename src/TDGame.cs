@@ -281,7 +281,7 @@ public class TDGame : MonoBehaviour
         return (((roomLevel - 1) / roomsPerStage) % numStages);
     }
 
-    public static int PrestiegeNumber()
+    public static int PrestigeNumber()
     {
         // One-based count of full passes through all stages. roomLevel 9 gives 8/7+1 = 2.
         return (((roomLevel - 1) / roomsPerStage) / numStages) + 1;

@@ -268,7 +268,7 @@ public class TDResultPage : TDPage {
 		
 		_roomLbl = new FContainer();
 		FSprite nameSprite = new FSprite("stagename_"+(guildMode ? "arena": ""+(TDGame.StageNumber()+1)));
-		FSprite numberSprite = new FSprite("stage_"+TDGame.PrestiegeNumber()+"");
+		FSprite numberSprite = new FSprite("stage_"+TDGame.PrestigeNumber()+"");
 		_roomLbl.AddChild(nameSprite);
 		_roomLbl.AddChild(numberSprite);
 		// The stage name is shifted left by the number's width, and the number is placed past the

@@ -47,7 +47,7 @@ public class GameRoomRuleTests
 		string[] expected = { "0/1", "6/1", "0/2", "6/2", "0/3" };
 		for (int i = 0; i < rooms.Length; i++) {
 			TDGame.roomLevel = rooms[i];
-			Assert.Equal(expected[i], TDGame.StageNumber() + "/" + TDGame.PrestiegeNumber());
+			Assert.Equal(expected[i], TDGame.StageNumber() + "/" + TDGame.PrestigeNumber());
 		}
 	}
 
