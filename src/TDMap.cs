@@ -26,10 +26,10 @@ public class TDMap : FContainer {
 
         floorLayer.AddChild(new FSprite(data["floor"].ToString()));
 
-        Dictionary<string, object> s = (Dictionary<string, object>)data["start"];
-        start.x = float.Parse(s["x"].ToString());
-        start.y = float.Parse(s["y"].ToString());
-        start.dir = TDCharacter.StringToDir(s["dir"].ToString());
+        Dictionary<string, object> startData = (Dictionary<string, object>)data["start"];
+        start.x = float.Parse(startData["x"].ToString());
+        start.y = float.Parse(startData["y"].ToString());
+        start.dir = TDCharacter.StringToDir(startData["dir"].ToString());
 
         foreach (object o in (List<object>)data["walls"]) {
             collisionBox wall = new collisionBox();
@@ -47,12 +47,12 @@ public class TDMap : FContainer {
 
         if (data.ContainsKey("tips")) {
             foreach (object o in (List<object>)data["tips"]) {
-                Dictionary<string, object> t = (Dictionary<string, object>)o;
+                Dictionary<string, object> tipData = (Dictionary<string, object>)o;
                 collisionBox tip = new collisionBox();
-                tip.box = ReadRect(t["box"]);
-                tip.name = t["name"].ToString();
-                tip.tip = t["tip"].ToString();
-                tip.swipe = TDCharacter.StringToDir(t["swipe"].ToString());
+                tip.box = ReadRect(tipData["box"]);
+                tip.name = tipData["name"].ToString();
+                tip.tip = tipData["tip"].ToString();
+                tip.swipe = TDCharacter.StringToDir(tipData["swipe"].ToString());
                 tips.Add(tip);
                 FSprite sprite = new FSprite(tip.tip);
                 sprite.SetPosition(tip.box.x + tip.box.width / 2f, tip.box.y + tip.box.height / 2f);
@@ -63,15 +63,15 @@ public class TDMap : FContainer {
         }
 
         foreach (object o in (List<object>)data["spawns"]) {
-            Dictionary<string, object> sp = (Dictionary<string, object>)o;
+            Dictionary<string, object> spawnData = (Dictionary<string, object>)o;
             spawnBox spawn = new spawnBox();
-            spawn.box = ReadRect(sp["box"]);
+            spawn.box = ReadRect(spawnData["box"]);
             spawn.directions = new List<TDCharacterDir>();
-            foreach (object d in (List<object>)sp["directions"]) {
+            foreach (object d in (List<object>)spawnData["directions"]) {
                 spawn.directions.Add(TDCharacter.StringToDir(d.ToString()));
             }
             spawn.enemyIds = new List<int>();
-            foreach (object e in (List<object>)sp["enemies"]) {
+            foreach (object e in (List<object>)spawnData["enemies"]) {
                 spawn.enemyIds.Add(int.Parse(e.ToString()));
             }
             spawns.Add(spawn);
