@@ -55,8 +55,8 @@ public class GameServer
 		DateTime now = DateTime.UtcNow;
 		foreach (JsonElement name in data.GetProperty("whitelist").EnumerateArray())
 			_whitelist.Add(name.GetString());
-		foreach (JsonElement n in data.GetProperty("rewards").EnumerateArray())
-			_rewards.Add(n.GetInt32());
+		foreach (JsonElement reward in data.GetProperty("rewards").EnumerateArray())
+			_rewards.Add(reward.GetInt32());
 		foreach (JsonElement g in data.GetProperty("gifts").EnumerateArray())
 			_gifts.Add(g);
 		foreach (JsonElement e in data.GetProperty("events").EnumerateArray())
@@ -77,13 +77,13 @@ public class GameServer
 	{
 		if (s.StartsWith("+") || s.StartsWith("-"))
 		{
-			double n = double.Parse(s.Substring(0, s.Length - 1), CultureInfo.InvariantCulture);
+			double amount = double.Parse(s.Substring(0, s.Length - 1), CultureInfo.InvariantCulture);
 			switch (s[s.Length - 1])
 			{
-				case 'd': return now.AddDays(n);
-				case 'h': return now.AddHours(n);
-				case 'm': return now.AddMinutes(n);
-				default: return now.AddSeconds(n);
+				case 'd': return now.AddDays(amount);
+				case 'h': return now.AddHours(amount);
+				case 'm': return now.AddMinutes(amount);
+				default: return now.AddSeconds(amount);
 			}
 		}
 		return DateTime.Parse(s, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
@@ -104,19 +104,19 @@ public class GameServer
 		while (true)
 		{
 			HttpListenerContext ctx = _listener.GetContext();
-			NameValueCollection q = ctx.Request.QueryString;
+			NameValueCollection query = ctx.Request.QueryString;
 			if (ctx.Request.HttpMethod == "POST")
-				q = HttpUtility.ParseQueryString(new StreamReader(ctx.Request.InputStream).ReadToEnd());
+				query = HttpUtility.ParseQueryString(new StreamReader(ctx.Request.InputStream).ReadToEnd());
 			object answer = null;
 			lock (this)
 			{
 				switch (ctx.Request.Url.AbsolutePath)
 				{
-					case "/event": answer = EventInfo(q["player"]); break;
-					case "/score": answer = PostScore(q); break;
-					case "/lb": answer = Board(q["type"], q["player"], q["crew"] ?? ""); break;
-					case "/reward": answer = Reward(q["player"]); break;
-					case "/gift": answer = Gift(q["player"]); break;
+					case "/event": answer = EventInfo(query["player"]); break;
+					case "/score": answer = PostScore(query); break;
+					case "/lb": answer = Board(query["type"], query["player"], query["crew"] ?? ""); break;
+					case "/reward": answer = Reward(query["player"]); break;
+					case "/gift": answer = Gift(query["player"]); break;
 				}
 			}
 			byte[] body = Encoding.UTF8.GetBytes(answer == null ? "{\"error\":\"bad request\"}" : JsonSerializer.Serialize(answer));
@@ -161,15 +161,15 @@ public class GameServer
 		return info;
 	}
 
-	object PostScore(NameValueCollection q)
+	object PostScore(NameValueCollection query)
 	{
 		ArenaEvent ev = Running();
 		int score;
-		if (ev == null || q["player"] == null || q["event"] != ev.id.ToString() || !int.TryParse(q["score"], out score))
+		if (ev == null || query["player"] == null || query["event"] != ev.id.ToString() || !int.TryParse(query["score"], out score))
 			return null;
-		AddScore(ev, q["player"], q["crew"] ?? "", score);
+		AddScore(ev, query["player"], query["crew"] ?? "", score);
 		Dictionary<string, object> answer = new Dictionary<string, object>();
-		answer["best"] = ev.best[q["player"]];
+		answer["best"] = ev.best[query["player"]];
 		return answer;
 	}
 
@@ -302,10 +302,10 @@ public class GameServer
 			string to = g.GetProperty("player").GetString();
 			if ((to != "*" && to != player) || !_handedOut.Add("gift " + i + " " + player))
 				continue;
-			JsonElement n;
-			if (g.TryGetProperty("tokens", out n)) tokens += n.GetInt32();
-			if (g.TryGetProperty("gems", out n)) gems += n.GetInt32();
-			if (g.TryGetProperty("message", out n)) message = n.GetString();
+			JsonElement value;
+			if (g.TryGetProperty("tokens", out value)) tokens += value.GetInt32();
+			if (g.TryGetProperty("gems", out value)) gems += value.GetInt32();
+			if (g.TryGetProperty("message", out value)) message = value.GetString();
 		}
 		Dictionary<string, object> answer = new Dictionary<string, object>();
 		answer["tokens"] = tokens;
