@@ -39,13 +39,13 @@ public static class Program
 	/// </summary>
 	public static string Run(string line)
 	{
-		string[] p = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-		if (p.Length == 0) {
+		string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0) {
 			return string.Empty;
 		}
-		switch (p[0]) {
+		switch (words[0]) {
 			case "wait":
-				for (int i = (int)(Number(p[1]) * 60); i > 0; i--) {
+				for (int i = (int)(Number(words[1]) * 60); i > 0; i--) {
 					Host.Step();
 					if (_realTime) {
 						Thread.Sleep(1000 / 60);
@@ -53,7 +53,7 @@ public static class Program
 				}
 				break;
 			case "key":
-				Host.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), p[1], true));
+				Host.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
 				Host.Step();
 				Host.Step();
 				break;
@@ -62,19 +62,19 @@ public static class Program
 				Host.Step();
 				break;
 			case "tap":
-				Touch(new Vector2(Number(p[1]), Number(p[2])), new Vector2(Number(p[1]), Number(p[2])));
+				Touch(new Vector2(Number(words[1]), Number(words[2])), new Vector2(Number(words[1]), Number(words[2])));
 				break;
 			case "swipe":
-				Touch(new Vector2(Number(p[1]), Number(p[2])), new Vector2(Number(p[3]), Number(p[4])));
+				Touch(new Vector2(Number(words[1]), Number(words[2])), new Vector2(Number(words[3]), Number(words[4])));
 				break;
 			case "focus":
-				Host.SetFocus(p[1] == "1");
+				Host.SetFocus(words[1] == "1");
 				Host.Step();
 				break;
 			case "dump":
 				return Dump();
 			default:
-				return "unknown command: " + p[0] + "\n";
+				return "unknown command: " + words[0] + "\n";
 		}
 		return string.Empty;
 	}
