@@ -25,10 +25,10 @@ public class ArenaRuleTests
 		}
 		string file = Path.GetTempFileName();
 		File.WriteAllText(file, data);
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
 		new GameServer(file).Start(port);
 		File.Delete(file);
 		return "http://localhost:" + port + "/";

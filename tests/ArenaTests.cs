@@ -3,7 +3,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 5's jobs, played through the example's commands against a server of the test's own.
+/// The arena: its page, an arena run's score, the leaderboards, and the rewards and gifts, played
+/// through the example's commands against a server of the test's own.
 /// </summary>
 public class ArenaTests
 {

@@ -2,8 +2,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 4's jobs, played through the example's commands. The room is random (enemy groups,
-/// drops), so kills and pick-ups are forced through the room's own lists where a test needs them.
+/// The room: the tutorial, a room played to its end, power-ups and buffs, the leader's death and
+/// the pause, played through the example's commands. The room is random (enemy groups, drops),
+/// so kills and pick-ups are forced through the room's own lists where a test needs them.
 /// </summary>
 public class GameRoomTests
 {

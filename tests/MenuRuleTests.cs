@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rules under issue 3's jobs: level and price math, the save check, the saved run, the
+/// The rules under the menus: level and price math, the save check, the saved run, the
 /// dialog queue and key repeat.
 /// </summary>
 public class MenuRuleTests

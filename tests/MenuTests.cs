@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 3's jobs, driven as a player does: keys and taps at the positions the dump shows.
+/// The menus, driven as a player does: keys and taps at the positions the dump shows.
 /// </summary>
 public class MenuTests
 {
@@ -23,9 +23,9 @@ public class MenuTests
 	static float Alpha(string element)
 	{
 		for (int i = 0; i < Futile.GetStageCount(); i++) {
-			FNode s = Harness.Find(Futile.GetStageAt(i), n => n is FSprite && ((FSprite)n).element.name == element);
-			if (s != null) {
-				return s.alpha;
+			FNode sprite = Harness.Find(Futile.GetStageAt(i), n => n is FSprite && ((FSprite)n).element.name == element);
+			if (sprite != null) {
+				return sprite.alpha;
 			}
 		}
 		return -1;
@@ -183,7 +183,7 @@ public class MenuTests
 		Harness.Run("key Escape");
 		Assert.Equal(0, Futile.GetStageAt(1).GetChildCount());
 
-		// Issue 2: the total is saved when the program loses focus and read on the next start.
+		// The total is saved when the program loses focus and read on the next start.
 		Harness.Run("focus 0");
 		Harness.Restart();
 		Assert.Equal(50, TDGame.gems);
