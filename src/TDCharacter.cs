@@ -354,20 +354,20 @@ public class TDCharacter : FContainer {
             if(type == TDCharacterType.Hero)
                 return rawSpeed;
 
-            int numHeroes = 0;
-            float speed = 0;
+            int numAlive = 0;
+            float speedSum = 0;
             for (TDCharacter tc = this; tc != null; tc = tc.prev) {
                 if (tc.isAlive()) {
-                    // If this character and every one behind it are dead, numHeroes stays 0 and
+                    // If this character and every one behind it are dead, numAlive stays 0 and
                     // the division gives NaN.
-                    numHeroes++;
-                    speed += tc.rawSpeed;
+                    numAlive++;
+                    speedSum += tc.rawSpeed;
                 }
             }
             // An enemy chain moves at the rounded average raw speed of this character and the
             // living ones behind it. For example, speeds 1 and 2.5 average 1.75 and round to 2;
             // Math.Round uses banker's rounding, so 1.5 becomes 2 and 2.5 becomes 2.
-            float avgSpeed = (float)Math.Round(speed / numHeroes);
+            float avgSpeed = (float)Math.Round(speedSum / numAlive);
             // An average that rounds to 0 would freeze the chain, so it is forced to 1, except for
             // Rotate movers.
             if (avgSpeed == 0 && moveType != TDMovementType.Rotate)
@@ -600,8 +600,8 @@ public class TDCharacter : FContainer {
             && Time.time >= _lastAttackTime + attackCooldown;
     }
 
-    public TDBullet Attack(List<TDCharacter> enemies) {
-        if (enemies == null)
+    public TDBullet Attack(List<TDCharacter> targets) {
+        if (targets == null)
             return null;
         TDBullet bullet = null;
 
@@ -619,13 +619,13 @@ public class TDCharacter : FContainer {
                     _attack.isVisible = true;
                     _attack.Play();
                 } else if (_animateAttackOnTarget) {
-                    int numEnemies = enemies.Count;
+                    int numTargets = targets.Count;
                     // A lone healing target already at full health gets no animation and no
                     // attack; _lastAttackTime is not updated either.
-                    if (attackType == TDAttackType.Healing && numEnemies == 1 && enemies[0].health == enemies[0].maxHealth)
+                    if (attackType == TDAttackType.Healing && numTargets == 1 && targets[0].health == targets[0].maxHealth)
                         return null;
-                    for (int i = 0; i < numEnemies; i++) {
-                        TDCharacter target = enemies[i];
+                    for (int i = 0; i < numTargets; i++) {
+                        TDCharacter target = targets[i];
 
                         TDAnim anim = new TDAnim(_attackPrefix);
                         target.AddChild(anim);
@@ -652,9 +652,9 @@ public class TDCharacter : FContainer {
         }
         NBSoundManager.PlaySound(attackSound, type == TDCharacterType.Hero && this == leader ? 1f : .5f);
 
-        int numChars = enemies.Count;
+        int numChars = targets.Count;
         for (int i = 0; i < numChars && bullet == null; i++) {
-            TDCharacter target = enemies[i];
+            TDCharacter target = targets[i];
             if (attackType == TDAttackType.Melee 
                 || attackType == TDAttackType.AOE) {
                 // Melee and AOE split damage evenly among everyone hit. For example, 30 damage on
@@ -786,33 +786,33 @@ public class TDCharacter : FContainer {
                 var lootType = TDLootType.None;
                 bool isGem = false;
                 int lootNum = 1;
-                // Each power-up has a 1 in fifty chance, where fifty is half the room's total mobs
-                // with a floor of 25. The checks run in order, so later items only get a chance if
-                // earlier rolls miss.
-                int fifty = TDGamePage.instance._totalMobs / 2;
-                if(fifty < 25)
-                    fifty = 25;
-                int randLootIndex = TDGame.unlockedCharList[UnityEngine.Random.Range(0, TDGame.unlockedCharList.Count)];
+                // Each power-up has a 1 in powerupOdds chance, where powerupOdds is half the room's
+                // total mobs with a floor of 25. The checks run in order, so later items only get a
+                // chance if earlier rolls miss.
+                int powerupOdds = TDGamePage.instance._totalMobs / 2;
+                if(powerupOdds < 25)
+                    powerupOdds = 25;
+                int randHeroId = TDGame.unlockedCharList[UnityEngine.Random.Range(0, TDGame.unlockedCharList.Count)];
                 // Chance to drop a ghost
                 if(UnityEngine.Random.Range(0, 2 * (TDGame.party.Count-1)) == 0 && Time.time - TDLoot.lastGhostDrop > 8 // spawn logic
-                    && TDGame.party.Contains(randLootIndex) == false && TDGame.unlockedChars.ContainsKey(randLootIndex)) {
+                    && TDGame.party.Contains(randHeroId) == false && TDGame.unlockedChars.ContainsKey(randHeroId)) {
 
                     lootType = TDLootType.PupGhost;
-                    lootNum = randLootIndex;
+                    lootNum = randHeroId;
                     TDLoot.lastGhostDrop = Time.time;
-                } else if (UnityEngine.Random.Range(0, fifty) == 0 && TDGame.GetUpgradeLevel("powerup_bomb") > 0) {
+                } else if (UnityEngine.Random.Range(0, powerupOdds) == 0 && TDGame.GetUpgradeLevel("powerup_bomb") > 0) {
                     lootType = TDLootType.PupBomb;
-                } else if (UnityEngine.Random.Range(0, fifty) == 0 && TDGame.GetUpgradeLevel("powerup_shield") > 0) {
+                } else if (UnityEngine.Random.Range(0, powerupOdds) == 0 && TDGame.GetUpgradeLevel("powerup_shield") > 0) {
                     lootType = TDLootType.PupShield;
-                } else if (UnityEngine.Random.Range(0, fifty) == 0 && TDGame.GetUpgradeLevel("powerup_attack") > 0) {
+                } else if (UnityEngine.Random.Range(0, powerupOdds) == 0 && TDGame.GetUpgradeLevel("powerup_attack") > 0) {
                     lootType = TDLootType.PupAttack;
-                } else if (UnityEngine.Random.Range(0, fifty) == 0 && TDGame.GetUpgradeLevel("powerup_magnet") > 0) {
+                } else if (UnityEngine.Random.Range(0, powerupOdds) == 0 && TDGame.GetUpgradeLevel("powerup_magnet") > 0) {
                     lootType = TDLootType.PupMagnet;
-                } else if (UnityEngine.Random.Range(0, fifty) == 0 && TDGame.GetUpgradeLevel("powerup_loot") > 0) {
+                } else if (UnityEngine.Random.Range(0, powerupOdds) == 0 && TDGame.GetUpgradeLevel("powerup_loot") > 0) {
                     lootType = TDLootType.PupChest;
-                } else if (UnityEngine.Random.Range(0, fifty) == 0 && TDGame.GetUpgradeLevel("powerup_blizzard") > 0) {
+                } else if (UnityEngine.Random.Range(0, powerupOdds) == 0 && TDGame.GetUpgradeLevel("powerup_blizzard") > 0) {
                     lootType = TDLootType.PupFreeze;
-                } else if (UnityEngine.Random.Range(0, fifty) == 0 && TDGame.GetUpgradeLevel("powerup_health") > 0) {
+                } else if (UnityEngine.Random.Range(0, powerupOdds) == 0 && TDGame.GetUpgradeLevel("powerup_health") > 0) {
                     lootType = TDLootType.PupHealth;
                 } else if (UnityEngine.Random.Range(0, 75) == 0) {
                     lootType = TDLootType.Crystal;
@@ -851,27 +851,27 @@ public class TDCharacter : FContainer {
         }
     }
 
-    public void AttackedBy(TDCharacter enemy, int divisor) {
+    public void AttackedBy(TDCharacter attacker, int divisor) {
 
         // Damage is divided by the number of targets. Life steal heals the attacker by its full
         // attackDamage, and healOnHit adds 5 divided by the divisor.
-        ApplyDamage(enemy.attackDamage / divisor);
+        ApplyDamage(attacker.attackDamage / divisor);
         if(type == TDCharacterType.Hero && this == leader && !isAlive())
-            TDGamePage.deathMessage = TDGamePage.deathByEnemyAttackMsgs[enemy.typeId-1];
-        if(enemy.bulletType == TDBulletType.LifeSteal) {
-            enemy.ApplyDamage(-enemy.attackDamage);
+            TDGamePage.deathMessage = TDGamePage.deathByEnemyAttackMsgs[attacker.typeId-1];
+        if(attacker.bulletType == TDBulletType.LifeSteal) {
+            attacker.ApplyDamage(-attacker.attackDamage);
 
-            enemy.lifeStealAnim.Play();
+            attacker.lifeStealAnim.Play();
         }
-        if(enemy.healOnHit) {
-            enemy.ApplyDamage(-5.0f/divisor);
+        if(attacker.healOnHit) {
+            attacker.ApplyDamage(-5.0f/divisor);
         }
         // Status effects always land on the target's chain leader and spread to its followers. A
         // new effect replaces the current one only if it differs, and it lasts 1.5 seconds.
-        if(enemy.attackAffect != TDAffectType.None && enemy.attackAffect != leader.curAffect) {
-            leader.curAffect = enemy.attackAffect;
+        if(attacker.attackAffect != TDAffectType.None && attacker.attackAffect != leader.curAffect) {
+            leader.curAffect = attacker.attackAffect;
             leader.affectTimeLeft = 1.5f;
-            leader.SetAffectSprite((enemy.type == TDCharacterType.Hero ? "hero" : "enemy") + enemy.typeId + "_h1");
+            leader.SetAffectSprite((attacker.type == TDCharacterType.Hero ? "hero" : "enemy") + attacker.typeId + "_h1");
         }
     }
     public void SetAffect(TDAffectType aType, string spriteElement, float duration) {
@@ -1056,13 +1056,13 @@ public class TDCharacter : FContainer {
             }
         }
         float expectedSpacing = charSpacing;
-        float expectedDistX = 0;
-        float expectedDistY = 0;
+        float distToFrontX = 0;
+        float distToFrontY = 0;
 
         TDCharacter front = next;
         if (front != null) {
-            expectedDistX = _facing == TDCharacterDir.Right ? (front.x - x) : (x - front.x);
-            expectedDistY = _facing == TDCharacterDir.Up ? (front.y - y) : (y - front.y);
+            distToFrontX = _facing == TDCharacterDir.Right ? (front.x - x) : (x - front.x);
+            distToFrontY = _facing == TDCharacterDir.Up ? (front.y - y) : (y - front.y);
         }
         // Dead links use spacing 0, so they collapse onto the character ahead instead of leaving a
         // hole in the chain.
@@ -1072,16 +1072,16 @@ public class TDCharacter : FContainer {
             // Spacing correction: a live follower more than one unit behind the charSpacing gap
             // moves 2 extra units, and one too close stops for the frame. A dead follower jumps
             // the full gap, since its spacing is 0.
-            if (front != null && ((front.x == x && expectedDistY > expectedSpacing + 1) || (front.y == y && expectedDistX > expectedSpacing + 1))) {
+            if (front != null && ((front.x == x && distToFrontY > expectedSpacing + 1) || (front.y == y && distToFrontX > expectedSpacing + 1))) {
 
                 if (!isAlive()) {
-                    amt = _facing == TDCharacterDir.Right || _facing == TDCharacterDir.Left ? expectedDistX : expectedDistY;
+                    amt = _facing == TDCharacterDir.Right || _facing == TDCharacterDir.Left ? distToFrontX : distToFrontY;
                 }
                 else {
                     amt += 2;
                 }
             }
-            else if (front != null && ((front.x == x && expectedDistY < expectedSpacing - 1) || (front.y == y && expectedDistX < expectedSpacing - 1)))	{
+            else if (front != null && ((front.x == x && distToFrontY < expectedSpacing - 1) || (front.y == y && distToFrontX < expectedSpacing - 1)))	{
                 if (!isAlive()) {
                     amt = 0;
                 } else {
