@@ -4,7 +4,7 @@ public class TDRangeBox : FSprite {
     /// <summary>
     /// Waits two seconds, then fades alpha to zero.
     /// </summary>
-    private static TweenConfig fadeIn = new TweenConfig().setDelay(2).floatProp("alpha", 0);
+    private static TweenConfig fadeOut = new TweenConfig().setDelay(2).floatProp("alpha", 0);
 
     public TDCharacter _owner;
 
@@ -19,7 +19,7 @@ public class TDRangeBox : FSprite {
         Update();
         
         // No need to keep to show for enemy
-        if (_owner.type == TDCharacterType.Hero) Go.to(this, 3, fadeIn);
+        if (_owner.type == TDCharacterType.Hero) Go.to(this, 3, fadeOut);
     }
 
     /// <summary>
