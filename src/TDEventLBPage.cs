@@ -56,14 +56,14 @@ public class TDEventLBPage : TDPage
 		// This takes the larger screen side, so the flame row covers the full
 		// width in either orientation. For example, width 1024 with 200-pixel frames gives
 		// ceil(5.12) = 6 flames.
-		int largerScreenSide = (int)(Futile.screen.width > Futile.screen.height ? Futile.screen.width : Futile.screen.height);
+		int maxSize = (int)(Futile.screen.width > Futile.screen.height ? Futile.screen.width : Futile.screen.height);
 
 		FSprite tempFlame = new FSprite("firewall_1");
 		// The temporary sprite exists only to measure a frame width; it is never added to the
 		// stage.
 		flameWidth = (int)tempFlame.width;
 		
-		int flameCount = (int)Math.Ceiling((float)largerScreenSide / flameWidth);
+		int flameCount = (int)Math.Ceiling((float)maxSize / flameWidth);
 		for (int i = 0; i < flameCount; i++)
 		{
 			TDAnim flame = new TDAnim("firewall_", 0.1f);

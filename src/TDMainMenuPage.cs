@@ -56,11 +56,11 @@ public class TDMainMenuPage :TDPage
 		
 		// The flame strip must cover the longer screen side so a rotation to the other orientation
 		// needs no new tiles; e.g. 1136 wide with 256-pixel frames gives ceil(4.44) = 5 tiles.
-		int longerSide = (int)(Futile.screen.width > Futile.screen.height ? Futile.screen.width : Futile.screen.height);
+		int maxSize = (int)(Futile.screen.width > Futile.screen.height ? Futile.screen.width : Futile.screen.height);
 		
-		FSprite flameFrame = new FSprite("firewall_1");
-		flameWidth = (int)flameFrame.width;
-		int tileCount = (int)Mathf.Ceil((float)longerSide / flameWidth);
+		FSprite tempFlame = new FSprite("firewall_1");
+		flameWidth = (int)tempFlame.width;
+		int tileCount = (int)Mathf.Ceil((float)maxSize / flameWidth);
 		
 		for(int i=0; i<tileCount; i++){
 			TDAnim flame = new TDAnim("firewall_", 0.1f);

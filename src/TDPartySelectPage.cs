@@ -83,15 +83,15 @@ public class TDPartySelectPage : TDPage
 		_bg = new FSprite("bg_gradient");
 		AddChild(_bg);
 		
-		var longerScreenSide = (int)((Futile.screen.width > Futile.screen.height) ? Futile.screen.width : Futile.screen.height);
+		var maxSize = (int)((Futile.screen.width > Futile.screen.height) ? Futile.screen.width : Futile.screen.height);
 		
 
-		var flameSprite = new FSprite("firewall_1");
-		flameWidth = (int)flameSprite.width;
+		var tempFlame = new FSprite("firewall_1");
+		flameWidth = (int)tempFlame.width;
 		// The flame strip is sized from the longer screen side so it still spans the width after a
 		// rotation. For example, a side of 1136 and a flame width of 128 gives ceil(8.875) = 9
 		// tiles.
-		var flameCount = (int) Math.Ceiling((float)longerScreenSide / flameWidth);
+		var flameCount = (int) Math.Ceiling((float)maxSize / flameWidth);
 		for(var i = 0 ; i < flameCount ; i++) {
 			var currFlame = new TDAnim("firewall_", 0.1f);
 			currFlame.loop = true;

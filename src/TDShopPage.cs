@@ -163,12 +163,12 @@ public class TDShopPage : TDPage
 		
 		// Uses the longer screen side so the flame row still covers the width after an orientation
 		// change.
-		int longerSide = (int)((Futile.screen.width > Futile.screen.height) ? Futile.screen.width : Futile.screen.height);
+		int maxSize = (int)((Futile.screen.width > Futile.screen.height) ? Futile.screen.width : Futile.screen.height);
 		FSprite templateSprite = new FSprite("firewall_1");
 		flameWidth = (int)templateSprite.width;
 		// Rounds up so the last tile covers any leftover width, e.g. 1024 wide with 100 wide tiles
 		// gives 11 tiles.
-		int numTiles = (int)Math.Ceiling((float)longerSide / flameWidth);
+		int numTiles = (int)Math.Ceiling((float)maxSize / flameWidth);
 		
 		for (int n = 0; n < numTiles; ++n)
 		{
